@@ -1,0 +1,8 @@
+/*
+ * An empty MonoBehaviour with no fields or methods of its own.
+ */
+using UnityEngine;
+
+public class NexUtilBase : MonoBehaviour {
+
+}

@@ -1,0 +1,16 @@
+/*
+ * An empty MonoBehaviour component with no fields or methods of its own.
+ */
+using UnityEngine;
+using NexPlugin;
+using NexPlugin.Ranking2;
+
+using UnityEngine.Networking;
+
+
+using ABaaSGs;
+
+public class NexUtilRanking2Downloader : MonoBehaviour
+{
+    
+}

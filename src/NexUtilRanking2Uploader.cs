@@ -1,0 +1,12 @@
+/*
+ * An empty MonoBehaviour component with no fields or methods of its own.
+ */
+using UnityEngine;
+using NexPlugin;
+using NexPlugin.Ranking2;
+
+using UnityEngine.Networking;
+
+public class NexUtilRanking2Uploader : MonoBehaviour
+{
+}
