@@ -1,6 +1,6 @@
 /*
  * Picks the first scene at startup: the test scene when the first argument after the executable
- * path is exactly "TestMode", otherwise the selection scene.
+ * path is exactly "TestMode", otherwise Logo, the first scene of the attract flow.
  */
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,10 +13,10 @@ public class ApmBootScene : MonoBehaviour
         if( null != args &&
             2 <= args.Length &&
             "TestMode" == args[1] ){
-            SceneManager.LoadScene( GameDefine.SceneNameTbl[ ( int )GameDefine.eSceneName.GAME_TEST ] );
+            SceneManager.LoadScene( GameDefine.SceneNameTbl[ ( int )GameDefine.eScene.GameTest ] );
             return;
         }
         //Select---コイン、aimeなど
-        SceneManager.LoadScene( GameDefine.SceneNameTbl[ (int)GameDefine.eSceneName.SELECT ] );
+        SceneManager.LoadScene( GameDefine.SceneNameTbl[ (int)GameDefine.eScene.Logo ] );
     }
 }

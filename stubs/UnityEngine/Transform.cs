@@ -1,0 +1,139 @@
+// Stand-in for UnityEngine: the transform tree (parent, children, sibling order, local and world position, rotation, scale) and RectTransform.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum Space { World, Self }
+
+	public class Transform : Component, IEnumerable
+	{
+		internal Transform m_Parent;
+		internal readonly List<Transform> m_Children = new List<Transform>();
+		public Vector3 localPosition { get; set; }
+		public Quaternion localRotation { get; set; } = Quaternion.identity;
+		public Vector3 localScale { get; set; } = Vector3.one;
+
+		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
+		public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
+		public int childCount => m_Children.Count;
+		public Transform GetChild(int index) { return m_Children[index]; }
+		public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
+
+		public void SetParent(Transform p) { SetParent(p, true); }
+		public void SetParent(Transform p, bool worldPositionStays)
+		{
+			Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
+			bool wasActive = gameObject.activeInHierarchy;
+			if (m_Parent != null) m_Parent.m_Children.Remove(this); else Engine.Unroot(gameObject);
+			m_Parent = p;
+			if (p != null) p.m_Children.Add(this); else Engine.Register(gameObject);
+			if (worldPositionStays)
+			{
+				position = wp; rotation = wr;
+				Vector3 ps = p != null ? p.lossyScale : Vector3.one;
+				localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+			}
+			if (wasActive != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, !wasActive);
+		}
+		static float Div(float a, float b) { return b == 0 ? a : a / b; }
+
+		public Vector3 lossyScale { get { Vector3 s = localScale; return m_Parent == null ? s : Vector3.Scale(m_Parent.lossyScale, s); } }
+		public Quaternion rotation
+		{
+			get { return m_Parent == null ? localRotation : m_Parent.rotation * localRotation; }
+			set { localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
+		}
+		public Vector3 position
+		{
+			get { return m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition); }
+			set { localPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
+		}
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+		public Vector3 right => rotation * Vector3.right;
+		public Vector3 up => rotation * Vector3.up;
+		public Vector3 forward => rotation * Vector3.forward;
+
+		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			Vector3 l = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
+			return new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z));
+		}
+		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+		public void Translate(Vector3 t) { Translate(t, Space.Self); }
+		public void Translate(Vector3 t, Space space) { position += space == Space.Self ? rotation * t : t; }
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+		public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
+		public void Rotate(Vector3 euler, Space space)
+		{
+			Quaternion q = Quaternion.Euler(euler);
+			if (space == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
+		}
+		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+
+		public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Engine.RootIndex(gameObject); }
+		public void SetSiblingIndex(int index)
+		{
+			if (m_Parent == null) return;
+			var list = m_Parent.m_Children; list.Remove(this);
+			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
+		}
+		public void SetAsFirstSibling() { SetSiblingIndex(0); }
+		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
+		public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null); }
+
+		public Transform Find(string path)
+		{
+			Transform t = this;
+			foreach (string part in path.Split('/'))
+			{
+				if (part.Length == 0) continue;
+				Transform next = null;
+				foreach (Transform c in t.m_Children) if (!c.m_Destroyed && c.gameObject.name == part) { next = c; break; }
+				if (next == null) return null;
+				t = next;
+			}
+			return t;
+		}
+		public Transform FindChild(string path) { return Find(path); }
+	}
+
+	public sealed class RectTransform : Transform
+	{
+		public enum Axis { Horizontal, Vertical }
+		public enum Edge { Left, Right, Top, Bottom }
+		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
+		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
+		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+		public Vector2 offsetMin
+		{
+			get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
+			set { Vector2 d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
+		}
+		public Vector2 offsetMax
+		{
+			get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
+			set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
+		}
+		public void SetSizeWithCurrentAnchors(Axis axis, float size)
+		{
+			Vector2 s = sizeDelta; if (axis == Axis.Horizontal) s.x = size; else s.y = size; sizeDelta = s;
+		}
+		public void GetWorldCorners(Vector3[] corners)
+		{
+			Rect r = rect;
+			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin)); corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
+			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax)); corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+		}
+	}
+}
