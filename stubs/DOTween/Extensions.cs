@@ -1,4 +1,4 @@
-// Stand-in for DOTween: the Transform shortcuts and the settings and control methods the game chains on tweens.
+// Stand-in for DOTween: the Transform, Graphic and CanvasGroup shortcuts and the settings and control methods the game chains on tweens.
 using System;
 using UnityEngine;
 
@@ -13,6 +13,25 @@ namespace DG.Tweening
 			t.m_Init = rel => { from = get(); to = rel ? from + end : end; if (mask != null) to = mask(to); };
 			t.m_Apply = k => set(Vector3.LerpUnclamped(from, to, k));
 			return DOTween.Register(t);
+		}
+
+		static Tweener Fade(object target, float duration, Func<float> get, Action<float> set, float end)
+		{
+			var t = new Tweener(target, duration);
+			float from = 0f, to = end;
+			t.m_Init = rel => { from = get(); to = rel ? from + end : end; };
+			t.m_Apply = k => set(from + (to - from) * k);
+			return DOTween.Register(t);
+		}
+
+		/// <summary>Fades the graphic's colour alpha.</summary>
+		public static Tweener DOFade(this UnityEngine.UI.Graphic target, float endValue, float duration)
+		{
+			return Fade(target, duration, () => target.color.a, a => { Color c = target.color; c.a = a; target.color = c; }, endValue);
+		}
+		public static Tweener DOFade(this UnityEngine.CanvasGroup target, float endValue, float duration)
+		{
+			return Fade(target, duration, () => target.alpha, a => target.alpha = a, endValue);
 		}
 
 		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)

@@ -36,6 +36,7 @@ namespace UnityEngine.UI
 		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
 		public Material material { get; set; }
+		public RectTransform rectTransform => (RectTransform)transform;
 		public virtual void SetNativeSize() { }
 	}
 	public class MaskableGraphic : Graphic { }

@@ -1,0 +1,109 @@
+/*
+ * Runs the scene flow. Each scene registers itself when it starts; GameMgr initialises it, fades
+ * it in and calls its UpdateExec every frame. ChangeScene fades out (the image switch-in or a
+ * colour fade), lets the old scene exit, loads the next scene by its name in
+ * GameDefine.SceneNameTbl and fades the new one in once it is ready. Requests made while a change
+ * is running are ignored.
+ */
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class GameMgr : SingletonMonoBehaviour<GameMgr>
+{
+	public enum eMode
+	{
+		Main,
+		ChangeScene,
+	}
+
+	public enum eFade
+	{
+		ImageFade,
+		ColorFade,
+	}
+
+	public enum SubGamePrefab
+	{
+		Dorama,
+	}
+
+	private const float FADE_TIME = 0.5f;
+
+	public eMode Mode { get; private set; } = eMode.ChangeScene;
+	public GameDefine.eScene Scene { get; private set; } = GameDefine.eScene.None;
+
+	private SceneBase m_Scene;
+	private bool m_isSceneReady = false;
+	private eFade m_Fade = eFade.ImageFade;
+	private float m_FadeTime = FADE_TIME;
+
+	public bool IsAllFadeFinish()
+	{
+		return FadeSwitchin.isFadeEnd && LoadingText.isFadeEnd && ScreenFader.isFadeEnd;
+	}
+
+	public GameObject GetSubGamePrefab(SubGamePrefab type)
+	{
+		return Instantiate(Resources.Load<GameObject>("SubGame/" + type));
+	}
+
+	public void EntryScene(SceneBase scene)
+	{
+		m_Scene = scene;
+		m_isSceneReady = false;
+		string name = scene.GetType().Name.Substring("Scene".Length);
+		Scene = (GameDefine.eScene)System.Array.IndexOf(GameDefine.SceneNameTbl, name);
+		StartCoroutine(InitScene(scene));
+	}
+
+	public void ChangeScene(GameDefine.eScene next, eFade fade = eFade.ImageFade)
+	{
+		ChangeScene(next, true, Color.black, FADE_TIME, fade);
+	}
+
+	public void ChangeScene(GameDefine.eScene next, bool isFade, Color color, float time, eFade fade)
+	{
+		if (Mode == eMode.ChangeScene) { return; }
+		Mode = eMode.ChangeScene;
+		StartCoroutine(ChangeSceneProc(next, isFade, color, time, fade));
+	}
+
+	private IEnumerator ChangeSceneProc(GameDefine.eScene next, bool isFade, Color color, float time, eFade fade)
+	{
+		m_Fade = fade;
+		m_FadeTime = isFade ? time : 0f;
+		if (isFade)
+		{
+			if (fade == eFade.ImageFade) { FadeSwitchin.Instance.SetFadeOut(color, time); }
+			else { ScreenFader.Instance.SetFadeOut(color, time); }
+			yield return null;
+			yield return new WaitUntil(IsAllFadeFinish);
+		}
+		if (m_Scene != null) { m_Scene.Exit(); }
+		m_Scene = null;
+		SceneManager.LoadScene(GameDefine.SceneNameTbl[(int)next]);
+	}
+
+	private IEnumerator InitScene(SceneBase scene)
+	{
+		scene.Init();
+		scene.SetInitDone();
+		m_isSceneReady = true;
+		if (!scene.IsFastInit())
+		{
+			yield return new WaitUntil(() => scene == null || scene.IsInitDone);
+		}
+		if (m_Fade == eFade.ImageFade) { FadeSwitchin.Instance.SetFadeIN(m_FadeTime); }
+		else { ScreenFader.Instance.SetFadeIn(m_FadeTime); }
+		yield return null;
+		Mode = eMode.Main;
+	}
+
+	void Update()
+	{
+		if (FadeSwitchin.Instance != null) { FadeSwitchin.Instance.UpdateExec(); }
+		if (LoadingText.Instance != null) { LoadingText.Instance.UpdateExec(); }
+		if (m_Scene != null && m_isSceneReady) { m_Scene.UpdateExec(); }
+	}
+}

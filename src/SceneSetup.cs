@@ -1,0 +1,51 @@
+/*
+ * What the boot scene and the prefabs hold in the Unity editor, set up in code: the object kept
+ * across scenes with the managers, the display layers, and the switch-in and loading screens with
+ * the children they look up. Only what the code reads is built.
+ */
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class SceneSetup
+{
+	[RuntimeInitializeOnLoadMethod]
+	static void CreateManagers()
+	{
+		GameObject root = new GameObject("GameMgr");
+		Object.DontDestroyOnLoad(root);
+		root.AddComponent<CanvasMgr>();
+		root.AddComponent<GameMgr>();
+		root.AddComponent<SoundMgr>();
+		root.AddComponent<SpriteBankMgr>();
+		root.AddComponent<ScreenFader>();
+		CreateFaderUI<FadeSwitchin>("FadeSwitchin").Init();
+		CreateFaderUI<LoadingText>("LoadingText").Init();
+	}
+
+	static T CreateFaderUI<T>(string name) where T : DefaultUIBase
+	{
+		GameObject obj = new GameObject(name);
+		T ui = obj.AddComponent<T>();
+		CanvasMgr.Instance.EntryDispObj(obj, ui.DispZ);
+		Image loading = AddImage("loading_img", obj.transform);
+		AddImage("SideImage", loading.transform);
+		AddImage("LowerImage", obj.transform);
+		GameObject group = new GameObject("SwitchinGroup");
+		group.transform.SetParent(obj.transform, false);
+		group.AddComponent<CanvasGroup>();
+		AddImage("switchin_pink", group.transform);
+		AddImage("switchin_white", group.transform);
+		AddImage("switchin_black", group.transform);
+		Sprite[] anime = new Sprite[6];
+		for (int i = 0; i < anime.Length; i++) { anime[i] = Resources.Load<Sprite>("common/load_side_" + i); }
+		typeof(T).GetField("_load_side_anime").SetValue(ui, anime);
+		return ui;
+	}
+
+	static Image AddImage(string name, Transform parent)
+	{
+		GameObject obj = new GameObject(name);
+		obj.transform.SetParent(parent, false);
+		return obj.AddComponent<Image>();
+	}
+}
