@@ -155,6 +155,24 @@ namespace UnityEngine
 		public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode() ^ w.GetHashCode(); }
 	}
 
+	public static class ColorUtility
+	{
+		static int Byte(float v) { return Mathf.RoundToInt(Mathf.Clamp01(v) * 255f); }
+		public static string ToHtmlStringRGB(Color c) { return string.Format("{0:X2}{1:X2}{2:X2}", Byte(c.r), Byte(c.g), Byte(c.b)); }
+		/// <summary>Reads #RGB, #RRGGBB or #RRGGBBAA.</summary>
+		public static bool TryParseHtmlString(string s, out Color color)
+		{
+			color = new Color(0, 0, 0, 1);
+			if (string.IsNullOrEmpty(s) || s[0] != '#') return false;
+			string h = s.Substring(1);
+			if (h.Length == 3) h = string.Concat(h[0], h[0], h[1], h[1], h[2], h[2]);
+			if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
+			if (h.Length == 6) v = (v << 8) | 0xFF;
+			color = new Color((v >> 24 & 0xFF) / 255f, (v >> 16 & 0xFF) / 255f, (v >> 8 & 0xFF) / 255f, (v & 0xFF) / 255f);
+			return true;
+		}
+	}
+
 	public struct Color
 	{
 		public float r, g, b, a;

@@ -1,0 +1,18 @@
+/*
+ * Touch state of a layout button node. The cabinet is played with the pad, so nothing presses
+ * the button here and it stays in None; Down and Up are the pressed and released states that a
+ * touch would set.
+ */
+using UnityEngine;
+
+public class LayoutButton : MonoBehaviour
+{
+	public enum eState
+	{
+		None,
+		Down,
+		Up,
+	}
+
+	public eState state = eState.None;
+}
