@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using System;
 using DG.Tweening;
 using RankingDefine;
-using RankingData;
+using static RankingData;
 
 /// <summary>
 /// ランキング表示ボード

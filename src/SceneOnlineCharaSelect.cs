@@ -6,7 +6,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameDefine;
+using static GameDefine;
 
 // P2P通信でオンライン対戦するためのキャラセレ
 public class SceneOnlineCharaSelect : SceneCharaSelectTokoton

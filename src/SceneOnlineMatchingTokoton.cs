@@ -15,8 +15,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using ScoreData = PlayRecordManager.Data;
 using RankingData = PlayRecordManager.RankingData;
-using GameDefine;
-using Board = BoardManager.Board;
+using static GameDefine;
 
 public class SceneOnlineMatchingTokoton : SceneTokotonPuzzle
 {
