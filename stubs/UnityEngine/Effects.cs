@@ -28,6 +28,7 @@ namespace UnityEngine
 	}
 }
 
-namespace UnityEngine.Networking { }
-namespace UnityEngine.Assertions { }
-namespace UnityEngine.Diagnostics { }
+// src only imports these namespaces; a namespace needs one public type to be found.
+namespace UnityEngine.Networking { public class UnityWebRequest { } }
+namespace UnityEngine.Assertions { public static class Assert { } }
+namespace UnityEngine.Diagnostics { public static class Utils { } }
