@@ -5,7 +5,6 @@
  */
 using System;
 using UnityEngine;
-using Apm3DefineSpace;
 
 /// <summary>
 /// APMv3のユーティリティクラス
