@@ -13,8 +13,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using ScoreData = PlayRecordManager.Data;
-using RankingData = PlayRecordManager.RankingData;
 using static GameDefine;
 
 public class SceneOnlineMatchingTokoton : SceneTokotonPuzzle
