@@ -1,25 +1,33 @@
 /*
- * Looks up the game's texts by id in the text table of each language,
- * Resources/json/text_<language>.json (an object of id: text pairs). An unknown id is returned as
- * it is, with the fallback text used first when one is given.
+ * Looks up the game's texts by label in the text list (JsonFileMgr's "text_list", a
+ * TextListSheet whose entries hold one text per language, indexed by SaveDataMgr.eLangage). An
+ * unknown label gives the fallback text, or the label itself when there is none.
  */
 using System.Collections.Generic;
 using UnityEngine;
 
 public class TextMgr : SingletonMonoBehaviour<TextMgr>
 {
-	private readonly Dictionary<int, Dictionary<string, string>> m_Tables = new Dictionary<int, Dictionary<string, string>>();
+	private Dictionary<string, string[]> m_TextDic;
 
-	public string Get(string id, string fallback, int language)
+	public string Get(string label, string fallback, int language)
 	{
-		if (!m_Tables.TryGetValue(language, out Dictionary<string, string> table))
+		if (m_TextDic == null)
 		{
-			string name = ((SaveDataMgr.eLangage)language).ToString().ToLower();
-			TextAsset asset = Resources.Load<TextAsset>("json/text_" + name);
-			table = m_Tables[language] = asset != null
-				? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(asset.text)
-				: new Dictionary<string, string>();
+			m_TextDic = new Dictionary<string, string[]>();
+			string json = SingletonMonoBehaviour<JsonFileMgr>.Instance.GetJsonString("text_list");
+			if (json.Length > 0)
+			{
+				foreach (GameDataXcelObj.TextListData data in JsonUtility.FromJson<GameDataXcelObj.TextListSheet>(json).data_list)
+				{
+					m_TextDic[data.label] = data.text;
+				}
+			}
 		}
-		return table.TryGetValue(id, out string text) ? text : fallback ?? id;
+		if (m_TextDic.TryGetValue(label, out string[] texts) && language < texts.Length && texts[language] != null)
+		{
+			return texts[language];
+		}
+		return fallback ?? label;
 	}
 }
