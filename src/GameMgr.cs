@@ -38,6 +38,20 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 	private eFade m_Fade = eFade.ImageFade;
 	private float m_FadeTime = FADE_TIME;
 
+	/// <summary>
+	/// Starts what the game needs before its first scene: the save data, the stage and Spine
+	/// tables and the cabinet library with its screens.
+	/// </summary>
+	void Start()
+	{
+		SingletonMonoBehaviour<SaveDataMgr>.Instance.Load();
+		SingletonMonoBehaviour<StageMgr>.Instance.LoadXcelData();
+		SingletonMonoBehaviour<SpineDataMgr>.Instance.LoadXcelData();
+		Apm3Module.Instance.LoadDll();
+		Apm3Module.Instance.InitUI();
+		Apm3Module.Instance.InitWork();
+	}
+
 	public bool IsAllFadeFinish()
 	{
 		return FadeSwitchin.isFadeEnd && LoadingText.isFadeEnd && ScreenFader.isFadeEnd;

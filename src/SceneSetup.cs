@@ -15,9 +15,20 @@ public static class SceneSetup
 		Object.DontDestroyOnLoad(root);
 		root.AddComponent<CanvasMgr>();
 		root.AddComponent<GameMgr>();
-		root.AddComponent<SoundMgr>();
-		root.AddComponent<SpriteBankMgr>();
-		root.AddComponent<ScreenFader>();
+		SingletonMonoBehaviour<SoundMgr>.Create("SoundMgr", root.transform);
+		SingletonMonoBehaviour<SpriteBankMgr>.Create("SpriteBankMgr", root.transform);
+		SingletonMonoBehaviour<ScreenFader>.Create("ScreenFader", root.transform);
+		SingletonMonoBehaviour<JsonFileMgr>.Create("JsonFileMgr", root.transform);
+		SingletonMonoBehaviour<TextMgr>.Create("TextMgr", root.transform);
+		SingletonMonoBehaviour<SaveDataMgr>.Create("SaveDataMgr", root.transform);
+		SingletonMonoBehaviour<PadMgr>.Create("PadMgr", root.transform);
+		SingletonMonoBehaviour<StageMgr>.Create("StageMgr", root.transform);
+		SingletonMonoBehaviour<SpineDataMgr>.Create("SpineDataMgr", root.transform);
+		SingletonMonoBehaviour<OffScreenSpineMgr>.Create("OffScreenSpineMgr", root.transform);
+		SingletonMonoBehaviour<DropPieceMgr>.Create("DropPieceMgr", root.transform);
+		SingletonMonoBehaviour<RankingModule>.Create("RankingModule", root.transform);
+		SingletonMonoBehaviour<Apm3ABaaSGsModule>.Create("Apm3ABaaSGsModule", root.transform);
+		SingletonMonoBehaviour<Apm3Module>.Create("Apm3Module", root.transform);
 		CreateFaderUI<FadeSwitchin>("FadeSwitchin").Init();
 		CreateFaderUI<LoadingText>("LoadingText").Init();
 	}
