@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Spine.Unity;
 using Spine;
 using DG.Tweening;
-using ABaaSGs;
+using static ABaaSGs;
 
 public class Apm3AimeLoad : SingletonMonoBehaviour<Apm3AimeLoad>
 {

@@ -8,7 +8,7 @@ using NexPlugin.Ranking2;
 using UnityEngine.Networking;
 
 
-using ABaaSGs;
+using static ABaaSGs;
 
 public class NexUtilRanking2Downloader : MonoBehaviour
 {

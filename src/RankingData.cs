@@ -7,7 +7,7 @@
  */
 using System;
 using UnityEngine;
-using ABaaSGs;
+using static ABaaSGs;
 
 /// <summary>
 /// 総合ランキング時にはキャラクターIDを打ち込む復でこいつが美味しく使われる。

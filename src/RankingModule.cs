@@ -17,7 +17,7 @@ using System.Security.Policy;
 using NexPlugin;
 using NexPlugin.Ranking2;
 
-using ABaaSGs;
+using static ABaaSGs;
 
 /// <summary>
 /// プレイスコア送信を管理。

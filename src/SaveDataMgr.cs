@@ -9,7 +9,7 @@
  */
 using UnityEngine;
 using System;
-using ABaaSGs;
+using static ABaaSGs;
 
 
 /// <summary>

@@ -51,6 +51,8 @@ namespace UnityEngine
 	}
 
 	/// <summary>Keeps values in a file beside the program, or where the PLAYERPREFS_PATH setting points.</summary>
+	public static class Cursor { public static bool visible { get; set; } = true; }
+
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, string> s_Values;
