@@ -37,6 +37,14 @@ public class Board : MonoBehaviour {
     GameOverDraw,
   }
 
+  /// <summary>
+  /// Music modes that PuzzleBoard.CheckBgmMode returns: Pinch once a block reaches the top rows.
+  /// </summary>
+  public enum BGM_TYPE {
+    Normal,
+    Pinch,
+  }
+
   public const int COTTON_CHARA_IDX = 9;
   public const int ZATTO_CHARA_IDX = 3;
   public static readonly int[] STAGE_SKIN_IDX_ARRAY = new int[] {0,1,2,1,0,1,0,1};

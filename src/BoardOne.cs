@@ -920,7 +920,7 @@ public class BoardOne
         var ret = add_num * base_num;
 
         //1pでcpuの時だけ、低下アイテム削除フラグが立っていたら
-        if ((int)SingletonMonoBehaviour<StageMgr>.Instance.PlayMode == (int)StageMgr.Mode.NORMAL && side_index == 1&&ret > 0)
+        if ((int)SingletonMonoBehaviour<StageMgr>.Instance.PlayMode == (int)StageMgr.ePlayMode.Normal && side_index == 1&&ret > 0)
         {
             // Only in NORMAL mode on side 1 is a positive result scaled by StageMgr's difficulty
             // factor and rounded up; zero stays zero.

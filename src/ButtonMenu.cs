@@ -201,7 +201,7 @@ public class ButtonMenu : MonoBehaviour
         for (int i = 0; i < this.menu_data.btn_list.Count; i++)
         {
             var btn = this.menu_data.btn_list[i];
-            btn.SetState(cursor_index == i ? MenuButton.eState.Select : MenuButton.eState.None);
+            btn.SetState(cursor_index == i ? MenuButton.eState.OnSelect : MenuButton.eState.UnSelect);
         }
 
         if( skip_se == false ){

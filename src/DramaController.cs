@@ -65,6 +65,15 @@ public class DramaController : MonoBehaviour
     /// GetBgImg accept only indexes 0 and 1.
     /// </summary>
     public const int BG_IMAGE_MAX = 2;
+
+    /// <summary>
+    /// The background slots that SceneDrama fills from its layout.
+    /// </summary>
+    public static class DEFAULT_BG_LAYERS
+    {
+        public const int bg_1 = 0;
+        public const int bg_2 = 1;
+    }
     [SerializeField]
     [Custom.Disable]
     Image[] _bg_img_list;

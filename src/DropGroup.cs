@@ -111,8 +111,7 @@ public class DropGroup : MonoBehaviour {
         // level 1.
         DIFFICULTY_FALL_SPEED = SingletonMonoBehaviour<StageMgr>.Instance.GetDifficltySpeed((int)SingletonMonoBehaviour<SaveDataMgr>.Instance.SpeedDifficuly);
         switch(GameMgr.Instance.Scene) {
-            case GameDefine.eScene.OnlineMatching:
-            case GameDefine.eScene.OnlineMatchingS2:
+            case GameDefine.eScene.OnlinePuzzleVS:
             case GameDefine.eScene.OnlineMatchingTokoton:
                 DIFFICULTY_FALL_SPEED = SingletonMonoBehaviour<StageMgr>.Instance.GetDifficltySpeed(1);
                 break;

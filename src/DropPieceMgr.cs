@@ -761,7 +761,7 @@ public class DropPieceMgr : SingletonMonoBehaviour<DropPieceMgr>
     /// receives all three state sprites of its colour, e.g. colour 7 (Cat) passes null, null and
     /// the plain Cat sprite.
     /// </summary>
-    public void SetPiece(bool cotton_board, DropObj dest_obj, int color, int state, bool valid_spot_flag)
+    public void SetPiece(bool cotton_board, DropObj dest_obj, int color = 0, int state = -1, bool valid_spot_flag = false)
     {
         if (valid_spot_flag == false)
         {

@@ -1,7 +1,7 @@
 /*
  * Touch state of a layout button node. The cabinet is played with the pad, so nothing presses
  * the button here and it stays in None; Down and Up are the pressed and released states that a
- * touch would set.
+ * touch would set. pressdSprite names the sprite shown while it is held.
  */
 using UnityEngine;
 
@@ -15,4 +15,9 @@ public class LayoutButton : MonoBehaviour
 	}
 
 	public eState state = eState.None;
+
+	/// <summary>
+	/// Name of the sprite shown while the button is held.
+	/// </summary>
+	public string pressdSprite;
 }

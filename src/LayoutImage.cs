@@ -21,6 +21,11 @@ public class LayoutImage : MonoBehaviour
 	public Image image;
 	public Text text;
 	public LayoutButton button;
+	/// <summary>
+	/// Whether a touch hit the node on the last frame; the cabinet is played with the pad, so
+	/// nothing sets it here.
+	/// </summary>
+	public bool lastHit = false;
 	protected readonly List<LayoutImage> m_Children = new List<LayoutImage>();
 
 	public RectTransform rectTransform { get { return (RectTransform)transform; } }
@@ -107,6 +112,11 @@ public class LayoutImage : MonoBehaviour
 	public void SetSprite(Sprite sprite)
 	{
 		if (image != null) { image.sprite = sprite; }
+	}
+
+	public void SetSprite(string name)
+	{
+		SetSprite(SpriteBankMgr.Instance.GetSprite(name));
 	}
 
 	/// <summary>

@@ -47,7 +47,11 @@ public class LayoutReproduction : LayoutImage
 				child.image.color = new Color(1f, 1f, 1f, data.alpha / 100f);
 				if (data.is_num) { child.SetNum(0); }
 			}
-			if (data.is_button) { child.button = child.gameObject.AddComponent<LayoutButton>(); }
+			if (data.is_button)
+			{
+				child.button = child.gameObject.AddComponent<LayoutButton>();
+				child.button.pressdSprite = data.name;
+			}
 			BuildChildren(child);
 		}
 	}

@@ -511,9 +511,9 @@ public class OnlinePuzzleBoard : PuzzleBoard
         }
 
         //今消して落とす処理に入ったばかりだったら物を更新する
-        if (boardOneState >= BoardOne.CState.ObjectDeath)
+        if (boardOneState >= BoardOne.CState.Break)
         {
-            // This check depends on the declared order of BoardOne.CState: ObjectDeath and every
+            // This check depends on the declared order of BoardOne.CState: Break and every
             // later value refresh both the current and next group colors.
             remote_boardone._dropGroup.ApplyVSSendDataGroupColor(src_data.drop_pice, false);
             remote_boardone._nextDropGroup.ApplyVSSendDataGroupColor(src_data.next_drop_pice, true);

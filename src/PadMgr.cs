@@ -16,6 +16,14 @@ public class PadMgr : SingletonMonoBehaviour<PadMgr>
 		,GameMain	// ゲーム本編
 	}
 
+	/// <summary>
+	/// Player ids for GetPad.
+	/// </summary>
+	public static class ePlayerConst
+	{
+		public const int Player1 = 0;
+	}
+
 	const float LimitTime = 5.0f;
 
 	eMode	m_Mode;				// 状態

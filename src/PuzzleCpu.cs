@@ -555,7 +555,7 @@ public class PuzzleCpu : Agent
     /// returns -2 when stop_flag is set and -1 otherwise. The exception is the call that finds the
     /// press queue empty, which returns deproy_index right away.
     /// </summary>
-    public int UpdateSelf(BoardOne my_board, bool stop_flag)
+    public int UpdateSelf(BoardOne my_board, bool stop_flag = false)
     {
         now_reward = GetCumulativeReward();
 

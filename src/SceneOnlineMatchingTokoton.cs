@@ -646,8 +646,8 @@ public class SceneOnlineMatchingTokoton : SceneTokotonPuzzle
         }
 
         int to = left == true ? 0 : 1;
-        aime_menu_btns[0].SetState(to == 0 ? MenuButton.eState.Select : MenuButton.eState.UnSelect);
-        aime_menu_btns[1].SetState(to == 1 ? MenuButton.eState.Select : MenuButton.eState.UnSelect);
+        aime_menu_btns[0].SetState(to == 0 ? MenuButton.eState.OnSelect : MenuButton.eState.UnSelect);
+        aime_menu_btns[1].SetState(to == 1 ? MenuButton.eState.OnSelect : MenuButton.eState.UnSelect);
         if (_exit_confirm_select != to)
         {
             SoundMgr.Instance.PlaySE("se_all", "Ui_Move");

@@ -103,7 +103,7 @@ public class SceneOption : SceneBase
 		if(_ranking_flag == 99)
 		{
 			//	未設定
-			SingletonMonoBehaviour<SaveDataMgr>.Instance.UseRanking = (int)SaveData.eRankingFlag.Enable;
+			SingletonMonoBehaviour<SaveDataMgr>.Instance.UseRanking = (int)SaveDataMgr.eRanking.Yes;
 			SingletonMonoBehaviour<SaveDataMgr>.Instance.Save();
 			_ranking_flag = SingletonMonoBehaviour<SaveDataMgr>.Instance.UseRanking;
 		}
@@ -327,7 +327,7 @@ public class SceneOption : SceneBase
 
 		//	ボタン
 		_credit_btn.SetState(	idx == (int)eMenuUI.Btn_Credit ?
-			MenuButton.eState.Select : MenuButton.eState.Defalt
+			MenuButton.eState.OnSelect : MenuButton.eState.UnSelect
 		);
 
 		//	notinit->SE
@@ -497,7 +497,7 @@ public class SceneOption : SceneBase
 					if(_ranking_flag < 0)
 					{
 						// Going left below 0 wraps to Enable.
-						_ranking_flag = (int)SaveData.eRankingFlag.Enable;
+						_ranking_flag = (int)SaveDataMgr.eRanking.Yes;
 					}
 
 					//	セーブ
@@ -515,10 +515,10 @@ public class SceneOption : SceneBase
 					);
 
 					_ranking_flag++;
-					if(_ranking_flag == (int)SaveData.eRankingFlag.Max)
+					if(_ranking_flag == (int)SaveDataMgr.eRanking.Max)
 					{
 						// Going right past the last flag reaches Max and wraps to Disable.
-						_ranking_flag = (int)SaveData.eRankingFlag.Disable;
+						_ranking_flag = (int)SaveDataMgr.eRanking.No;
 					}
 
 					//	セーブ
@@ -578,9 +578,9 @@ public class SceneOption : SceneBase
 	{
 		// Enables only the icon whose flag value equals the argument; any other value hides both
 		// icons.
-		_onoff_img[(int)SaveData.eRankingFlag.Disable].enabled = use_ranking_flag ==
-			(int)SaveData.eRankingFlag.Disable;
-		_onoff_img[(int)SaveData.eRankingFlag.Enable].enabled = use_ranking_flag ==
-			(int)SaveData.eRankingFlag.Enable;
+		_onoff_img[(int)SaveDataMgr.eRanking.No].enabled = use_ranking_flag ==
+			(int)SaveDataMgr.eRanking.No;
+		_onoff_img[(int)SaveDataMgr.eRanking.Yes].enabled = use_ranking_flag ==
+			(int)SaveDataMgr.eRanking.Yes;
 	}
 }

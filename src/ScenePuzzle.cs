@@ -1227,7 +1227,7 @@ public class ScenePuzzle : SceneBase
 	}
 
 	//　コンテニュー選択演出
-	protected IEnumerator Apm3ContinueDecideEffect(int side_idx)
+	protected IEnumerator Apm3ContinueDecideEffect(int side_idx = 0)
 	{
 		// Clears the result banners and lose lines, fades the overlay over 0.5 seconds, and plays
 		// game_8 with the Rensa_8 voice on the given side. The flow passes 0, so the P1 character
@@ -2221,7 +2221,7 @@ public class ScenePuzzle : SceneBase
 		this.wall_open_effect_play = false;
 	}
 
-	public void SetFeverBg(int side)
+	public void SetFeverBg(int side = -1)
 	{
 		// A negative side is stored and re-centres the overlay. For side 0 or 1, the call does
 		// nothing when that side's fever text is already active; otherwise the overlay shifts 960

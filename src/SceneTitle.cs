@@ -827,7 +827,7 @@ public class SceneTitle : SceneBase
 
         for( int i = 0; i < menu_btns.Length; i++ )
         {
-            menu_btns[ i ].SetState( ( i == cursor_pos ) ? MenuButton.eState.Select : MenuButton.eState.UnSelect );
+            menu_btns[ i ].SetState( ( i == cursor_pos ) ? MenuButton.eState.OnSelect : MenuButton.eState.UnSelect );
         }
 
         // Indexes mode_desc_mes with cursor_pos, which relies on the cursor staying within 0 to 2.
@@ -876,8 +876,8 @@ public class SceneTitle : SceneBase
 
         // If both directions are pressed, left wins.
         int new_state = ( ( left == true ) ? 0 : 1 );
-        aime_menu_btns[ 0 ].SetState( ( ( new_state == 0 ) ? MenuButton.eState.Select : MenuButton.eState.UnSelect ) );
-        aime_menu_btns[ 1 ].SetState( ( ( new_state == 1 ) ? MenuButton.eState.Select : MenuButton.eState.UnSelect ) );
+        aime_menu_btns[ 0 ].SetState( ( ( new_state == 0 ) ? MenuButton.eState.OnSelect : MenuButton.eState.UnSelect ) );
+        aime_menu_btns[ 1 ].SetState( ( ( new_state == 1 ) ? MenuButton.eState.OnSelect : MenuButton.eState.UnSelect ) );
 
         // The move sound plays only when the choice actually changes.
         if( aime_use_state != new_state )

@@ -69,6 +69,15 @@ public class SpineDataMgr : SingletonMonoBehaviour<SpineDataMgr> {
     }
 
     /// <summary>
+    /// Skin indexes for GetSkinName; Max is the number of skins.
+    /// </summary>
+    public enum eSkinName {
+        Normal,
+        Blotty,
+        Max = 3,
+    }
+
+    /// <summary>
     /// Maps a skin index to its name: 0, 1 and 2 give clothes_1, clothes_2 and clothes_3, and any
     /// other index, such as -1 or 5, falls back to clothes_1.
     /// </summary>

@@ -17,7 +17,16 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
     public enum Side : int
     {
         P1,
-        P2
+        P2,
+        Max
+    }
+
+    /// <summary>
+    /// Character indexes that the puzzle screen lays out differently.
+    /// </summary>
+    public enum eChara : int
+    {
+        Toko = 0,
     }
 
 
@@ -310,7 +319,7 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
     }
 
     [SerializeField]private int[] selectSkinIndex = new int[ 2 ] ;
-    public void SetSelectData( Side s, int cid, int skin ){
+    public void SetSelectData( Side s, int cid, int skin = 0 ){
         selectCharIndex[ (int)s ] = cid ;
         selectSkinIndex[ (int)s ] = skin ;
     }

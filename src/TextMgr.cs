@@ -10,7 +10,7 @@ public class TextMgr : SingletonMonoBehaviour<TextMgr>
 {
 	private Dictionary<string, string[]> m_TextDic;
 
-	public string Get(string label, string fallback, int language)
+	public string Get(string label, string fallback, SaveDataMgr.eLangage language)
 	{
 		if (m_TextDic == null)
 		{
@@ -24,9 +24,9 @@ public class TextMgr : SingletonMonoBehaviour<TextMgr>
 				}
 			}
 		}
-		if (m_TextDic.TryGetValue(label, out string[] texts) && language < texts.Length && texts[language] != null)
+		if (m_TextDic.TryGetValue(label, out string[] texts) && (int)language < texts.Length && texts[(int)language] != null)
 		{
-			return texts[language];
+			return texts[(int)language];
 		}
 		return fallback ?? label;
 	}

@@ -45,6 +45,7 @@ namespace UnityEngine
 		public int x, y;
 		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
 		public static Vector2Int zero => new Vector2Int(0, 0);
+		public static implicit operator Vector2(Vector2Int v) { return new Vector2(v.x, v.y); }
 		public static bool operator ==(Vector2Int a, Vector2Int b) { return a.x == b.x && a.y == b.y; }
 		public static bool operator !=(Vector2Int a, Vector2Int b) { return !(a == b); }
 		public static Vector2Int operator +(Vector2Int a, Vector2Int b) { return new Vector2Int(a.x + b.x, a.y + b.y); }
@@ -212,6 +213,7 @@ namespace UnityEngine
 	{
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 		public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
 		public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
 		public Vector2 center => new Vector2(x + width / 2, y + height / 2);

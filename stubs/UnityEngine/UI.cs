@@ -39,7 +39,9 @@ namespace UnityEngine.UI
 		public RectTransform rectTransform => (RectTransform)transform;
 		public virtual void SetNativeSize() { }
 	}
-	public class MaskableGraphic : Graphic { }
+	public class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
+	/// <summary>Clips its children to its rectangle; nothing is drawn here, so it only keeps its settings.</summary>
+	public class Mask : Behaviour { public bool showMaskGraphic { get; set; } = true; }
 
 	public class Image : MaskableGraphic
 	{
@@ -75,10 +77,16 @@ namespace UnityEngine.UI
 		public HorizontalWrapMode horizontalOverflow { get; set; }
 		public VerticalWrapMode verticalOverflow { get; set; }
 		public bool resizeTextForBestFit { get; set; }
+		public int resizeTextMinSize { get; set; } = 10;
+		public int resizeTextMaxSize { get; set; } = 40;
 		internal override string Describe() { return isActiveAndEnabled && !string.IsNullOrEmpty(text) ? "[text \"" + text.Replace("\n", "\\n") + "\"]" : null; }
 	}
 
-	public class Selectable : Behaviour { public bool interactable { get; set; } = true; }
+	public class Selectable : Behaviour
+	{
+		public bool interactable { get; set; } = true;
+		public Image image => GetComponent<Image>();
+	}
 	public class Button : Selectable
 	{
 		public class ButtonClickedEvent : Events.UnityEvent { }
