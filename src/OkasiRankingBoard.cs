@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using DG.Tweening;
-using RankingDefine;
 using static RankingData;
 
 /// <summary>

@@ -7,7 +7,6 @@
  * close check or from SetForceCloseWall. SetVSSendData packs the local board for the remote side,
  * and ApllyVSSendData unpacks received P2PData onto the remote board.
  */
-using Puzzle;
 using UnityEngine;
 using static OnlineVSModule;
 
