@@ -171,14 +171,14 @@ namespace UnityEngine
 				}
 			}
 			if (!s_Builders.TryGetValue(path, out MethodInfo b)) return null;
-			go = Engine.MakeAsset((GameObject)b.Invoke(null, null));
+			go = Engine.MakeAsset((GameObject)b.Invoke(null, b.GetParameters().Length == 1 ? new object[] { path } : null));
 			go.name = Path.GetFileName(path);
 			Engine.Unroot(go);
 			return s_Prefabs[path] = go;
 		}
 	}
 
-	/// <summary>Marks a static method that builds the prefab that Resources.Load finds under the given path.</summary>
+	/// <summary>Marks a static method that builds the prefab that Resources.Load finds under the given path; a method with one string parameter gets the path.</summary>
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public sealed class PrefabBuilderAttribute : Attribute { public readonly string Path; public PrefabBuilderAttribute(string path) { Path = path; } }
 
