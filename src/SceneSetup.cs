@@ -29,6 +29,7 @@ public static class SceneSetup
 		SingletonMonoBehaviour<RankingModule>.Create("RankingModule", root.transform);
 		SingletonMonoBehaviour<Apm3ABaaSGsModule>.Create("Apm3ABaaSGsModule", root.transform);
 		SingletonMonoBehaviour<Apm3Module>.Create("Apm3Module", root.transform);
+		SingletonMonoBehaviour<OnlineVSModule>.Create("OnlineVSModule", root.transform);
 		CreateFaderUI<FadeSwitchin>("FadeSwitchin").Init();
 		CreateFaderUI<LoadingText>("LoadingText").Init();
 	}
