@@ -27,8 +27,7 @@ public class Apm3SaveData : SingletonMonoBehaviour<Apm3SaveData>
 	/// Win32 CreateFile entry point; here its handle is only used to make sure the file exists and
 	/// is empty before the managed write.
 	/// </summary>
-	[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-	static extern SafeFileHandle CreateFile(
+	static SafeFileHandle CreateFile(
 		string FileName,
 		[MarshalAs(UnmanagedType.U4)] FileAccess dwDesiredAccess,
 		[MarshalAs(UnmanagedType.U4)] FileShare dwShareMode,
@@ -36,7 +35,7 @@ public class Apm3SaveData : SingletonMonoBehaviour<Apm3SaveData>
 		[MarshalAs(UnmanagedType.U4)] FileMode dwCreationDisposition,
 		uint dwFlagsAndAttributes,
 		IntPtr hTemplateFile
-		);
+		) => Kernel32.CreateFile(FileName, dwDesiredAccess, dwShareMode, lpSecurityAttributes, dwCreationDisposition, dwFlagsAndAttributes, hTemplateFile);
 
 	// Use this for initialization
 	void Start () {

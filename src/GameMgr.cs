@@ -35,20 +35,22 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 
 	private SceneBase m_Scene;
 	private bool m_isSceneReady = false;
+	private bool m_Booted = false;
 	private eFade m_Fade = eFade.ImageFade;
 	private float m_FadeTime = FADE_TIME;
 
 	/// <summary>
 	/// Starts what the game needs before its first scene: the save data, the stage and Spine
-	/// tables and the cabinet library with its screens.
+	/// tables and the cabinet library with its screens. It runs in the first frame's Update, once
+	/// every manager has run its Start.
 	/// </summary>
-	void Start()
+	void Boot()
 	{
+		Apm3Module.Instance.LoadDll();
+		Apm3Module.Instance.InitUI();
 		SingletonMonoBehaviour<SaveDataMgr>.Instance.Load();
 		SingletonMonoBehaviour<StageMgr>.Instance.LoadXcelData();
 		SingletonMonoBehaviour<SpineDataMgr>.Instance.LoadXcelData();
-		Apm3Module.Instance.LoadDll();
-		Apm3Module.Instance.InitUI();
 		Apm3Module.Instance.InitWork();
 	}
 
@@ -116,6 +118,7 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 
 	void Update()
 	{
+		if (!m_Booted) { m_Booted = true; Boot(); }
 		if (FadeSwitchin.Instance != null) { FadeSwitchin.Instance.UpdateExec(); }
 		if (LoadingText.Instance != null) { LoadingText.Instance.UpdateExec(); }
 		if (m_Scene != null && m_isSceneReady) { m_Scene.UpdateExec(); }

@@ -3,6 +3,7 @@
  * across scenes with the managers, the display layers, and the switch-in and loading screens with
  * the children they look up. Only what the code reads is built.
  */
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,7 +25,12 @@ public static class SceneSetup
 		SingletonMonoBehaviour<PadMgr>.Create("PadMgr", root.transform);
 		SingletonMonoBehaviour<StageMgr>.Create("StageMgr", root.transform);
 		SingletonMonoBehaviour<SpineDataMgr>.Create("SpineDataMgr", root.transform);
+		Apm3Prefabs.Set(SpineDataMgr.Instance, "_spine_default_material", new List<Material> { new Material(), new Material() });
 		SingletonMonoBehaviour<OffScreenSpineMgr>.Create("OffScreenSpineMgr", root.transform);
+		RenderTexture[] room_tex = new RenderTexture[OffScreenSpineMgr.ROOM_MAX];
+		for (int i = 0; i < room_tex.Length; i++) { room_tex[i] = new RenderTexture(1024, 1024, 24); }
+		Apm3Prefabs.Set(OffScreenSpineMgr.Instance, "_offscrean_tex_array", room_tex);
+		Apm3Prefabs.Set(OffScreenSpineMgr.Instance, "_offscreanRoomPrefab", Resources.Load<GameObject>("offscreen/OffScreenSpineRoom"));
 		SingletonMonoBehaviour<DropPieceMgr>.Create("DropPieceMgr", root.transform);
 		SingletonMonoBehaviour<RankingModule>.Create("RankingModule", root.transform);
 		SingletonMonoBehaviour<Apm3ABaaSGsModule>.Create("Apm3ABaaSGsModule", root.transform);
@@ -32,6 +38,16 @@ public static class SceneSetup
 		SingletonMonoBehaviour<OnlineVSModule>.Create("OnlineVSModule", root.transform);
 		CreateFaderUI<FadeSwitchin>("FadeSwitchin").Init();
 		CreateFaderUI<LoadingText>("LoadingText").Init();
+	}
+
+	[PrefabBuilder("offscreen/OffScreenSpineRoom")]
+	static GameObject BuildOffScreenSpineRoom()
+	{
+		GameObject room = new GameObject("OffScreenSpineRoom");
+		GameObject camera = new GameObject("Camera");
+		camera.transform.SetParent(room.transform, false);
+		Apm3Prefabs.Set(room.AddComponent<OffScreenSpineRoomObj>(), "_camera", camera.AddComponent<Camera>());
+		return room;
 	}
 
 	static T CreateFaderUI<T>(string name) where T : DefaultUIBase

@@ -76,7 +76,7 @@ public static class Apm3Prefabs
 	/// <summary>
 	/// Sets a serialized field, as the prefab file would.
 	/// </summary>
-	static void Set(object target, string field, object value)
+	internal static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}

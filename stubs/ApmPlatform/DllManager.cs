@@ -40,7 +40,7 @@ public class DllManager : IDisposable
 		Add("Credit_payGameCost", a => Pay(Convert.ToUInt64(a[0])));
 		Add("Credit_setCoinInHook", a => s_CoinHook = (Delegate)a[0]);
 		Add("Credit_resetCoinInHook", a => s_CoinHook = null);
-		Add("Credit_toString", a => Text("CREDIT(S) " + s_Credit));
+		Add("Credit_toString", a => Text(s_Credit.ToString(), true));
 		Add("Error_isOccurred", a => false);
 		Add("AllnetAuth_isGood", a => false);
 		Add("Sequence_beginPlay", a => s_Playing ? false : (s_Playing = Pay(Convert.ToUInt64(a[3]))));
@@ -48,6 +48,20 @@ public class DllManager : IDisposable
 		Add("Sequence_endPlay", a => { bool was = s_Playing; s_Playing = false; if (was) s_Games++; return was; });
 		Add("ApmSystem_getKeychipId", a => Text("A00E-00000000000"));
 		Add("ApmSystem_isDevelop", a => false);
+		Add("ApmSystem_getAppRootPath", a => Text(AppRootPath));
+		Add("Input_isGamepadDetect", a => false);
+		Add("Input_setGamepadConfig", a => true);
+	}
+
+	/// <summary>The system folder: beside the program, or where the APM_ROOT_PATH setting points; it ends with a separator.</summary>
+	static string AppRootPath
+	{
+		get
+		{
+			string path = System.IO.Path.GetFullPath(Environment.GetEnvironmentVariable("APM_ROOT_PATH") ?? AppContext.BaseDirectory);
+			System.IO.Directory.CreateDirectory(path);
+			return path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? path : path + System.IO.Path.DirectorySeparatorChar;
+		}
 	}
 
 	static void Add(string name, Func<object[], object> f) { s_Functions[name] = f; }
@@ -60,9 +74,11 @@ public class DllManager : IDisposable
 	}
 
 	/// <summary>Keeps each string the library hands out as a native pointer, as the real library does.</summary>
-	static IntPtr Text(string s)
+	static IntPtr Text(string s, bool utf16 = false)
 	{
-		if (!s_Strings.TryGetValue(s, out IntPtr p)) s_Strings[s] = p = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
+		string key = (utf16 ? "W:" : "A:") + s;
+		if (!s_Strings.TryGetValue(key, out IntPtr p))
+			s_Strings[key] = p = utf16 ? System.Runtime.InteropServices.Marshal.StringToHGlobalUni(s) : System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
 		return p;
 	}
 

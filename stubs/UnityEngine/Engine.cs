@@ -39,6 +39,8 @@ namespace UnityEngine
 		internal static IEnumerable<GameObject> Roots() { return s_Roots.Where(g => !g.m_Destroyed && !g.m_IsAsset).ToArray(); }
 		internal static IEnumerable<GameObject> AllObjects() { return Roots().SelectMany(g => g.SelfAndDescendants(true)).ToArray(); }
 		/// <summary>Takes a built object out of the scene as an asset (a prefab): it never wakes or updates.</summary>
+		/// <summary>Set while a prefab is built: its objects are assets and do not wake.</summary>
+		internal static bool s_BuildingAsset;
 		public static GameObject MakeAsset(GameObject go) { go.m_IsAsset = true; return go; }
 
 		// ---- messages ----

@@ -19,6 +19,7 @@ namespace UnityEngine
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
+			m_IsAsset = Engine.s_BuildingAsset;
 			m_Transform = new RectTransform();
 			m_Transform.m_GameObject = this;
 			m_Components.Add(m_Transform);

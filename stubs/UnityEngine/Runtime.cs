@@ -171,7 +171,10 @@ namespace UnityEngine
 				}
 			}
 			if (!s_Builders.TryGetValue(path, out MethodInfo b)) return null;
-			go = Engine.MakeAsset((GameObject)b.Invoke(null, b.GetParameters().Length == 1 ? new object[] { path } : null));
+			bool building = Engine.s_BuildingAsset;
+			Engine.s_BuildingAsset = true;
+			try { go = Engine.MakeAsset((GameObject)b.Invoke(null, b.GetParameters().Length == 1 ? new object[] { path } : null)); }
+			finally { Engine.s_BuildingAsset = building; }
 			go.name = Path.GetFileName(path);
 			Engine.Unroot(go);
 			return s_Prefabs[path] = go;
