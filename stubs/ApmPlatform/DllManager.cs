@@ -48,7 +48,7 @@ public class DllManager : IDisposable
 		Add("Sequence_endPlay", a => { bool was = s_Playing; s_Playing = false; if (was) s_Games++; return was; });
 		Add("ApmSystem_getKeychipId", a => Text("A00E-00000000000"));
 		Add("ApmSystem_isDevelop", a => false);
-		Add("ApmSystem_getAppRootPath", a => Text(AppRootPath));
+		Add("ApmSystem_getAppRootPath", a => Text(AppRootPath, true));
 		Add("Input_isGamepadDetect", a => false);
 		Add("Input_setGamepadConfig", a => true);
 	}

@@ -12,5 +12,15 @@ namespace Game.Tests
 			Assert.Contains("[scene] GameTest", test);
 			Assert.DoesNotContain("[scene] Logo", test);
 		}
+
+		[Fact]
+		public void LogoGoesToTitleWhichWaitsWithNoCredit()
+		{
+			string output = HostProcess.Run("500 dump\n", "--frames", "520");
+			Assert.True(output.IndexOf("[scene] Logo") < output.IndexOf("[scene] Title"));
+			Assert.Contains("title_bg [image title_bg]", output);
+			Assert.Contains("[text \"CREDIT (S) 0\"]", output);
+			Assert.DoesNotContain("[exception]", output);
+		}
 	}
 }

@@ -8,10 +8,19 @@ namespace Game.Tests
 	{
 		public static string Run(string input, params string[] args)
 		{
+			return RunIn(Path.Combine(Path.GetTempPath(), "game-" + Path.GetRandomFileName()), input, args);
+		}
+
+		/// <summary>Runs with its save data, backup and server store in the given folder, so a second run reads what the first wrote.</summary>
+		public static string RunIn(string dataDir, string input, params string[] args)
+		{
+			Directory.CreateDirectory(dataDir);
 			var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
 			psi.ArgumentList.Add(typeof(Program).Assembly.Location);
 			foreach (string a in args) psi.ArgumentList.Add(a);
-			psi.Environment["PLAYERPREFS_PATH"] = Path.Combine(Path.GetTempPath(), "prefs-" + Path.GetRandomFileName());
+			psi.Environment["PLAYERPREFS_PATH"] = Path.Combine(dataDir, "playerprefs.txt");
+			psi.Environment["APM_ROOT_PATH"] = dataDir;
+			psi.Environment["ABAASGS_STORE"] = Path.Combine(dataDir, "abaasgs_store.json");
 			using (Process p = Process.Start(psi))
 			{
 				p.StandardInput.Write(input ?? "");
