@@ -1,4 +1,4 @@
-// Stand-in for the arcade platform library (apm.dll): DllManager hands out its functions by delegate type name, backed by a small simulated cabinet (switches from the engine's keys, coins and credits, play sequence); authentication is never granted.
+// Stand-in for the arcade platform library (apm.dll): DllManager hands out its functions by delegate type name, backed by a small simulated cabinet (switches from the engine's keys, coins and credits, play sequence, the bookkeeping in a file in the system folder); authentication is never granted.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ public class DllManager : IDisposable
 	static uint s_Credit;
 	static Delegate s_CoinHook;
 	static bool s_Playing;
-	static uint s_Games;
+	static readonly IntPtr s_Bookkeeping = System.Runtime.InteropServices.Marshal.AllocHGlobal(4);
 	static readonly Dictionary<string, Func<object[], object>> s_Functions = new Dictionary<string, Func<object[], object>>();
 	static readonly Dictionary<string, IntPtr> s_Strings = new Dictionary<string, IntPtr>();
 
@@ -45,7 +45,9 @@ public class DllManager : IDisposable
 		Add("AllnetAuth_isGood", a => false);
 		Add("Sequence_beginPlay", a => s_Playing ? false : (s_Playing = Pay(Convert.ToUInt64(a[3]))));
 		Add("Sequence_continuePlay", a => s_Playing && Pay(Convert.ToUInt64(a[3])));
-		Add("Sequence_endPlay", a => { bool was = s_Playing; s_Playing = false; if (was) s_Games++; return was; });
+		Add("Sequence_endPlay", a => { bool was = s_Playing; s_Playing = false; if (was) Games++; return was; });
+		Add("Sequence_getBookkeeping", a => { System.Runtime.InteropServices.Marshal.WriteInt32(s_Bookkeeping, (int)Games); return s_Bookkeeping; });
+		Add("Sequence_clearBackup", a => { Games = 0; return true; });
 		Add("ApmSystem_getKeychipId", a => Text("A00E-00000000000"));
 		Add("ApmSystem_isDevelop", a => false);
 		Add("ApmSystem_getAppRootPath", a => Text(AppRootPath, true));
@@ -62,6 +64,13 @@ public class DllManager : IDisposable
 			System.IO.Directory.CreateDirectory(path);
 			return path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? path : path + System.IO.Path.DirectorySeparatorChar;
 		}
+	}
+
+	/// <summary>The bookkeeping's play count, kept in bookkeeping.txt in the system folder.</summary>
+	static uint Games
+	{
+		get { string f = AppRootPath + "bookkeeping.txt"; return System.IO.File.Exists(f) ? uint.Parse(System.IO.File.ReadAllText(f)) : 0u; }
+		set { System.IO.File.WriteAllText(AppRootPath + "bookkeeping.txt", value.ToString()); }
 	}
 
 	static void Add(string name, Func<object[], object> f) { s_Functions[name] = f; }
