@@ -98,6 +98,8 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 		}
 		if (m_Scene != null) { m_Scene.Exit(); }
 		m_Scene = null;
+		// Changed settings are written at scene changes, as SaveDataMgr.Save expects.
+		SaveDataMgr.Instance.Save();
 		SceneManager.LoadScene(GameDefine.SceneNameTbl[(int)next]);
 	}
 

@@ -57,7 +57,7 @@ namespace UnityEngine.UI
 		{
 			if (sprite != null && transform is RectTransform rt) rt.sizeDelta = sprite.rect.size;
 		}
-		internal override string Describe() { return isActiveAndEnabled && sprite != null ? "[image " + sprite.name + "]" : null; }
+		internal override string Describe() { return isActiveAndEnabled && sprite != null ? "[image " + sprite.name + (type == Type.Filled ? " filled " + fillAmount.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : "") + "]" : null; }
 	}
 
 	public class RawImage : MaskableGraphic
