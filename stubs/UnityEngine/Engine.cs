@@ -353,9 +353,17 @@ namespace UnityEngine
 					case "up": if (w.Length > 1 && s_Held.Remove(w[1])) s_Up.Add(w[1]); break;
 					case "dump": Dump(Console.Out); break;
 					case "quit": Quit(); break;
+					case "click": if (w.Length > 1) Click(w[1]); break;
 					default: Command?.Invoke(w); break;
 				}
 			}
+		}
+
+		/// <summary>A pointer click on the first active, interactable button of that name.</summary>
+		static void Click(string name)
+		{
+			UI.Button button = AllObjects().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<UI.Button>()).FirstOrDefault(b => b != null && b.interactable);
+			if (button != null) button.onClick.Invoke();
 		}
 
 		/// <summary>Prints the active objects' tree with what each component shows (a Text's string, an Image's sprite).</summary>
