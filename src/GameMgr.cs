@@ -82,6 +82,8 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 	{
 		if (Mode == eMode.ChangeScene) { return; }
 		Mode = eMode.ChangeScene;
+		// The scene that is left runs no more frames.
+		m_isSceneReady = false;
 		StartCoroutine(ChangeSceneProc(next, isFade, color, time, fade));
 	}
 
@@ -100,6 +102,7 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 		m_Scene = null;
 		// Changed settings are written at scene changes, as SaveDataMgr.Save expects.
 		SaveDataMgr.Instance.Save();
+		Apm3Module.Instance.SetModuleStateFromScene(next);
 		SceneManager.LoadScene(GameDefine.SceneNameTbl[(int)next]);
 	}
 

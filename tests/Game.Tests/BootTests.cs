@@ -26,12 +26,12 @@ namespace Game.Tests
 		[Fact]
 		public void IdleTitleCyclesHowtoAndTheRankingBoard()
 		{
-			string output = HostProcess.Run("8600 dump\n", "--frames", "9600");
+			string output = HostProcess.Run("16000 dump\n", "--frames", "17000");
 			int howto = output.IndexOf("[scene] Howto");
 			int ranking = output.IndexOf("[scene] Ranking");
 			Assert.True(howto > 0 && ranking > howto);
 			Assert.Contains("[scene] Title", output.Substring(howto, ranking - howto));
-			Assert.Contains("OkasiRankingBoard", output.Substring(output.IndexOf("[dump] frame 8600 scene Ranking")));
+			Assert.Contains("OkasiRankingBoard", output.Substring(output.IndexOf("[dump] frame 16000 scene Ranking")));
 			Assert.Contains("[scene] Title", output.Substring(ranking));
 			Assert.DoesNotContain("[exception]", output);
 		}
