@@ -31,7 +31,6 @@ public static class SceneSetup
 		for (int i = 0; i < room_tex.Length; i++) { room_tex[i] = new RenderTexture(1024, 1024, 24); }
 		Apm3Prefabs.Set(OffScreenSpineMgr.Instance, "_offscrean_tex_array", room_tex);
 		Apm3Prefabs.Set(OffScreenSpineMgr.Instance, "_offscreanRoomPrefab", Resources.Load<GameObject>("offscreen/OffScreenSpineRoom"));
-		SingletonMonoBehaviour<DropPieceMgr>.Create("DropPieceMgr", root.transform);
 		SingletonMonoBehaviour<RankingModule>.Create("RankingModule", root.transform);
 		SingletonMonoBehaviour<Apm3ABaaSGsModule>.Create("Apm3ABaaSGsModule", root.transform);
 		SingletonMonoBehaviour<Apm3Module>.Create("Apm3Module", root.transform);
