@@ -59,7 +59,7 @@ public static class Apm3Prefabs
 		return root;
 	}
 
-	static GameObject Child(string name, GameObject parent)
+	internal static GameObject Child(string name, GameObject parent)
 	{
 		GameObject obj = new GameObject(name);
 		obj.transform.SetParent(parent.transform, false);

@@ -15,8 +15,8 @@ public static class DramaTestScene
 		{
 			if (name != "DramaTest") { return; }
 			SceneDramaTest scene = go.GetComponent<SceneDramaTest>();
-			scene.spine_root = Child("SpineRoot", go).transform;
-			GameObject canvas = Child("DBGDramaTestCanvas", go);
+			scene.spine_root = Apm3Prefabs.Child("SpineRoot", go).transform;
+			GameObject canvas = Apm3Prefabs.Child("DBGDramaTestCanvas", go);
 			canvas.AddComponent<DbgDramaTest>();
 			canvas.SetActive(false);
 			string[] buttons = { "SadButton", "", "ComboButton", "SkinButton", "StageSkinButton", "StageSkinTaskButton", "BugTestButton", "BugTestTaskButton" };
@@ -24,17 +24,10 @@ public static class DramaTestScene
 			{
 				if (buttons[i] == "") { continue; }
 				int anime_idx = i - 1;
-				GameObject btn = Child(buttons[i], canvas);
+				GameObject btn = Apm3Prefabs.Child(buttons[i], canvas);
 				btn.AddComponent<Image>().sprite = Resources.Load<Sprite>("dbg/dbg_btn");
 				btn.AddComponent<Button>().onClick.AddListener(() => scene.OnClickAnime(anime_idx));
 			}
 		};
-	}
-
-	static GameObject Child(string name, GameObject parent)
-	{
-		GameObject obj = new GameObject(name);
-		obj.transform.SetParent(parent.transform, false);
-		return obj;
 	}
 }

@@ -25,24 +25,17 @@ public static class RankingBoardPrefab
 	{
 		GameObject root = new GameObject("OkasiRankingBoard");
 		OkasiRankingBoard board = root.AddComponent<OkasiRankingBoard>();
-		GameObject content = Child("Content", root);
-		GameObject item = Child("RankingListItem", root);
+		GameObject content = Apm3Prefabs.Child("Content", root);
+		GameObject item = Apm3Prefabs.Child("RankingListItem", root);
 		item.AddComponent<Image>();
 		item.AddComponent<RankingListItem>();
-		GameObject rank = Child("RankText", item);
+		GameObject rank = Apm3Prefabs.Child("RankText", item);
 		rank.AddComponent<Text>();
-		foreach (string num in new[] { "Num100", "Num10", "Num0" }) { Child(num, rank).AddComponent<Image>(); }
-		Child("CharaIconImg", item).AddComponent<Image>();
-		foreach (string text in new[] { "NameText", "ScoreText", "TimeText", "ComboText", "EatText" }) { Child(text, item).AddComponent<Text>(); }
+		foreach (string num in new[] { "Num100", "Num10", "Num0" }) { Apm3Prefabs.Child(num, rank).AddComponent<Image>(); }
+		Apm3Prefabs.Child("CharaIconImg", item).AddComponent<Image>();
+		foreach (string text in new[] { "NameText", "ScoreText", "TimeText", "ComboText", "EatText" }) { Apm3Prefabs.Child(text, item).AddComponent<Text>(); }
 		Apm3Prefabs.Set(board, "RankingListItemBase", item);
 		Apm3Prefabs.Set(board, "_scroll_content", content.transform);
 		return root;
-	}
-
-	static GameObject Child(string name, GameObject parent)
-	{
-		GameObject obj = new GameObject(name);
-		obj.transform.SetParent(parent.transform, false);
-		return obj;
 	}
 }
