@@ -18,6 +18,8 @@ public static class SpinePrefab
 		"combo", "result_win", "result_lose", "result_draw",
 		"gamestart", "gamestart_bg", "fever_bg", "fever_bg_header", "fever_lightframe",
 		"openattack_in", "openattack_loop", "openattack_out", "wall_open", "wall_open_end",
+		"gamestart_bg_loop", "gamestart_bg_header_2", "game_pinch", "fever_1p", "fever_2p", "fever_1p_loop",
+		"fever_2p_loop", "fever_1p_end", "fever_2p_end",
 	};
 
 	[PrefabBuilder("asb/title/title")]
@@ -27,6 +29,7 @@ public static class SpinePrefab
 	[PrefabBuilder("asb/result_draw/result_draw")]
 	[PrefabBuilder("asb/result_win/result_win")]
 	[PrefabBuilder("asb/result_lose/result_lose")]
+	[PrefabBuilder("asb/gamestart/gamestart")]
 	[PrefabBuilder("asb/gamestart_bg/gamestart_bg")]
 	[PrefabBuilder("asb/gamestart_bg_header/gamestart_bg_header")]
 	[PrefabBuilder("asb/chara_1/chara_1")]

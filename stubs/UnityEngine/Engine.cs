@@ -38,6 +38,8 @@ namespace UnityEngine
 		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
 		internal static IEnumerable<GameObject> Roots() { return s_Roots.Where(g => !g.m_Destroyed && !g.m_IsAsset).ToArray(); }
 		internal static IEnumerable<GameObject> AllObjects() { return Roots().SelectMany(g => g.SelfAndDescendants(true)).ToArray(); }
+		/// <summary>The objects active in the hierarchy: inactive branches are not walked.</summary>
+		internal static IEnumerable<GameObject> ActiveObjects() { return Roots().SelectMany(g => g.SelfAndDescendants(false)).ToArray(); }
 		/// <summary>Takes a built object out of the scene as an asset (a prefab): it never wakes or updates.</summary>
 		/// <summary>Set while a prefab is built: its objects are assets and do not wake.</summary>
 		internal static bool s_BuildingAsset;
@@ -223,7 +225,7 @@ namespace UnityEngine
 
 		static IEnumerable<MonoBehaviour> Behaviours()
 		{
-			return AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.Live.OfType<MonoBehaviour>()).ToArray();
+			return ActiveObjects().SelectMany(g => g.Live.OfType<MonoBehaviour>()).ToArray();
 		}
 
 		/// <summary>Runs one frame of 1/60 s: input, FixedUpdate, Start, Update, coroutines, LateUpdate, end of frame, destroys, scene load.</summary>

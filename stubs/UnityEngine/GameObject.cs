@@ -76,10 +76,17 @@ namespace UnityEngine
 
 		internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
 		{
-			if (m_Destroyed || (!includeInactive && !m_ActiveSelf)) yield break;
-			yield return this;
-			foreach (Transform c in m_Transform.m_Children.ToArray())
-				foreach (GameObject g in c.gameObject.SelfAndDescendants(includeInactive)) yield return g;
+			// Collected into one list in a single walk: a nested iterator per level costs a step per
+			// ancestor for every object, which a full board of pieces makes slow.
+			var list = new List<GameObject>();
+			AddSelfAndDescendants(list, includeInactive);
+			return list;
+		}
+		void AddSelfAndDescendants(List<GameObject> list, bool includeInactive)
+		{
+			if (m_Destroyed || (!includeInactive && !m_ActiveSelf)) return;
+			list.Add(this);
+			foreach (Transform c in m_Transform.m_Children) c.gameObject.AddSelfAndDescendants(list, includeInactive);
 		}
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }

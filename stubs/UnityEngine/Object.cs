@@ -64,9 +64,8 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			var list = new List<Object>();
-			foreach (GameObject go in Engine.AllObjects())
+			foreach (GameObject go in Engine.ActiveObjects())
 			{
-				if (!go.activeInHierarchy) continue;
 				if (type.IsInstanceOfType(go)) list.Add(go);
 				foreach (Component c in go.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
 			}

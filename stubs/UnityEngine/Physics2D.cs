@@ -32,7 +32,7 @@ namespace UnityEngine
 			Type element = results.GetType().GetElementType();
 			Vector2 c = Center, e = Extents;
 			int n = 0;
-			foreach (Collider2D other in FindObjectsOfType<Collider2D>())
+			foreach (Collider2D other in FindObjectsOfType(element))
 			{
 				if (n >= results.Length) break;
 				if (other == this || !other.isActiveAndEnabled || !element.IsInstanceOfType(other)) continue;
