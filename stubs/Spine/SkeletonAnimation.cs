@@ -153,9 +153,8 @@ namespace Spine.Unity
 
 		void Update()
 		{
-			foreach (GameObject g in Engine.AllObjects())
+			foreach (GameObject g in Engine.ActiveObjects())
 			{
-				if (!g.activeInHierarchy) continue;
 				foreach (SkeletonGraphic sg in g.GetComponents<SkeletonGraphic>())
 					if (sg.enabled && !((object)sg is MonoBehaviour)) sg.Update();
 			}

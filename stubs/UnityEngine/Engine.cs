@@ -33,15 +33,31 @@ namespace UnityEngine
 		public static bool QuitRequested => s_Quit;
 
 		// ---- registry ----
-		internal static void Register(GameObject go) { if (!s_Roots.Contains(go)) s_Roots.Add(go); }
-		internal static void Unroot(GameObject go) { s_Roots.Remove(go); }
+		internal static void Register(GameObject go) { s_TreeVersion++; if (!s_Roots.Contains(go)) s_Roots.Add(go); }
+		internal static void Unroot(GameObject go) { s_TreeVersion++; s_Roots.Remove(go); }
+		/// <summary>Bumped by every change of which objects and components are live and active, so the walk of them is redone only then.</summary>
+		internal static int s_TreeVersion;
+		static int s_ActiveVersion = -1;
+		static GameObject[] s_Active;
+		static MonoBehaviour[] s_Behaviours;
 		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
 		internal static IEnumerable<GameObject> Roots() { return s_Roots.Where(g => !g.m_Destroyed && !g.m_IsAsset).ToArray(); }
 		internal static IEnumerable<GameObject> AllObjects() { return Roots().SelectMany(g => g.SelfAndDescendants(true)).ToArray(); }
+		/// <summary>The objects active in the hierarchy: inactive branches are not walked.</summary>
+		internal static IEnumerable<GameObject> ActiveObjects()
+		{
+			if (s_ActiveVersion != s_TreeVersion)
+			{
+				s_ActiveVersion = s_TreeVersion;
+				s_Active = Roots().SelectMany(g => g.SelfAndDescendants(false)).ToArray();
+				s_Behaviours = s_Active.SelectMany(g => g.Live.OfType<MonoBehaviour>()).ToArray();
+			}
+			return s_Active;
+		}
 		/// <summary>Takes a built object out of the scene as an asset (a prefab): it never wakes or updates.</summary>
 		/// <summary>Set while a prefab is built: its objects are assets and do not wake.</summary>
 		internal static bool s_BuildingAsset;
-		public static GameObject MakeAsset(GameObject go) { go.m_IsAsset = true; return go; }
+		public static GameObject MakeAsset(GameObject go) { s_TreeVersion++; go.m_IsAsset = true; return go; }
 
 		// ---- messages ----
 		internal static MethodInfo FindMethod(Type type, string name)
@@ -108,6 +124,7 @@ namespace UnityEngine
 		internal static void DestroyNow(Object obj)
 		{
 			if (ReferenceEquals(obj, null) || obj.m_Destroyed) return;
+			s_TreeVersion++;
 			if (obj is GameObject go)
 			{
 				foreach (GameObject g in go.SelfAndDescendants(true).Reverse().ToArray())
@@ -150,7 +167,7 @@ namespace UnityEngine
 			GameObject copy = CopyTree(src, map);
 			foreach (Object o in map.Values) if (o is Component c && !(c is Transform)) Remap(c, map);
 			copy.transform.SetParent(parent, worldPositionStays);
-			copy.m_IsAsset = false;
+			copy.m_IsAsset = false; s_TreeVersion++;
 			if (src.activeSelf) copy.SetActive(true);
 			return map[original];
 		}
@@ -176,8 +193,8 @@ namespace UnityEngine
 			foreach (Transform child in st.m_Children.ToArray())
 			{
 				GameObject cc = CopyTree(child.gameObject, map);
-				cc.m_ActiveSelf = child.gameObject.activeSelf;
-				cc.transform.m_Parent = dt; dt.m_Children.Add(cc.transform); s_Roots.Remove(cc);
+				cc.m_ActiveSelf = child.gameObject.activeSelf; s_TreeVersion++;
+				cc.transform.m_Parent = dt; Transform.s_Version++; dt.m_Children.Add(cc.transform); s_Roots.Remove(cc);
 			}
 			return go;
 		}
@@ -223,7 +240,8 @@ namespace UnityEngine
 
 		static IEnumerable<MonoBehaviour> Behaviours()
 		{
-			return AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.Live.OfType<MonoBehaviour>()).ToArray();
+			ActiveObjects();
+			return s_Behaviours;
 		}
 
 		/// <summary>Runs one frame of 1/60 s: input, FixedUpdate, Start, Update, coroutines, LateUpdate, end of frame, destroys, scene load.</summary>
@@ -306,7 +324,7 @@ namespace UnityEngine
 			FlushDestroys(true);
 			s_ActiveScene = name;
 			var go = new GameObject(name);
-			go.m_ActiveSelf = false;
+			go.m_ActiveSelf = false; s_TreeVersion++;
 			Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
 				.FirstOrDefault(t => t.Name == "Scene" + name && typeof(MonoBehaviour).IsAssignableFrom(t));
 			if (type != null) go.AddComponent(type);

@@ -36,9 +36,10 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_Destroyed || m_Transform.root.gameObject.m_IsAsset) return false;
-				for (Transform t = m_Transform; t != null; t = t.parent) if (!t.gameObject.m_ActiveSelf) return false;
-				return true;
+				if (m_Destroyed) return false;
+				Transform t = m_Transform;
+				for (; t.m_Parent is Transform p; t = p) if (!t.m_GameObject.m_ActiveSelf) return false;
+				return t.m_GameObject.m_ActiveSelf && !t.m_GameObject.m_IsAsset;
 			}
 		}
 		public bool CompareTag(string t) { return tag == t; }
@@ -47,7 +48,7 @@ namespace UnityEngine
 		{
 			if (m_ActiveSelf == value) return;
 			bool was = activeInHierarchy;
-			m_ActiveSelf = value;
+			m_ActiveSelf = value; Engine.s_TreeVersion++;
 			if (was != activeInHierarchy) Engine.ActiveChanged(this, !was);
 		}
 
@@ -60,7 +61,8 @@ namespace UnityEngine
 		internal Component Attach(Component c)
 		{
 			c.m_GameObject = this;
-			m_Components.Add(c);
+			m_Components.Add(c); Engine.s_TreeVersion++;
+			if (c is Collider2D col) Collider2D.s_All.Add(col);
 			Engine.ComponentAdded(c);
 			return c;
 		}
@@ -76,10 +78,17 @@ namespace UnityEngine
 
 		internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
 		{
-			if (m_Destroyed || (!includeInactive && !m_ActiveSelf)) yield break;
-			yield return this;
-			foreach (Transform c in m_Transform.m_Children.ToArray())
-				foreach (GameObject g in c.gameObject.SelfAndDescendants(includeInactive)) yield return g;
+			// Collected into one list in a single walk: a nested iterator per level costs a step per
+			// ancestor for every object, which a full board of pieces makes slow.
+			var list = new List<GameObject>();
+			AddSelfAndDescendants(list, includeInactive);
+			return list;
+		}
+		void AddSelfAndDescendants(List<GameObject> list, bool includeInactive)
+		{
+			if (m_Destroyed || (!includeInactive && !m_ActiveSelf)) return;
+			list.Add(this);
+			foreach (Transform c in m_Transform.m_Children) c.gameObject.AddSelfAndDescendants(list, includeInactive);
 		}
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }

@@ -10,6 +10,8 @@ namespace UnityEngine
 
 	public class Collider2D : Behaviour
 	{
+		/// <summary>Every collider attached to an object, in the order they were added; destroyed ones are dropped as met.</summary>
+		internal static readonly System.Collections.Generic.List<Collider2D> s_All = new System.Collections.Generic.List<Collider2D>();
 		public Vector2 offset { get; set; }
 		public bool isTrigger { get; set; }
 
@@ -32,7 +34,8 @@ namespace UnityEngine
 			Type element = results.GetType().GetElementType();
 			Vector2 c = Center, e = Extents;
 			int n = 0;
-			foreach (Collider2D other in FindObjectsOfType<Collider2D>())
+			s_All.RemoveAll(o => o.m_Destroyed || o.gameObject.m_Destroyed);
+			foreach (Collider2D other in s_All)
 			{
 				if (n >= results.Length) break;
 				if (other == this || !other.isActiveAndEnabled || !element.IsInstanceOfType(other)) continue;

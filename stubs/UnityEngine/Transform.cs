@@ -11,9 +11,31 @@ namespace UnityEngine
 	{
 		internal Transform m_Parent;
 		internal readonly List<Transform> m_Children = new List<Transform>();
-		public Vector3 localPosition { get; set; }
-		public Quaternion localRotation { get; set; } = Quaternion.identity;
-		public Vector3 localScale { get; set; } = Vector3.one;
+		Vector3 m_LocalPosition, m_LocalScale = Vector3.one;
+		Quaternion m_LocalRotation = Quaternion.identity;
+		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; s_Version++; } }
+		public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; s_Version++; } }
+		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; s_Version++; } }
+
+		// World values are kept until any transform anywhere changes (s_Version), so the board's
+		// many collider lookups of one frame do not walk the hierarchy again each time.
+		internal static int s_Version;
+		int m_CacheVersion = -1;
+		Vector3 m_Position, m_LossyScale;
+		Quaternion m_Rotation;
+		void Refresh()
+		{
+			if (m_CacheVersion == s_Version) return;
+			if (m_Parent == null) { m_Position = m_LocalPosition; m_Rotation = m_LocalRotation; m_LossyScale = m_LocalScale; }
+			else
+			{
+				m_Parent.Refresh();
+				m_Position = m_Parent.m_Position + m_Parent.m_Rotation * Vector3.Scale(m_Parent.m_LossyScale, m_LocalPosition);
+				m_Rotation = m_Parent.m_Rotation * m_LocalRotation;
+				m_LossyScale = Vector3.Scale(m_Parent.m_LossyScale, m_LocalScale);
+			}
+			m_CacheVersion = s_Version;
+		}
 
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
 		public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
@@ -27,7 +49,7 @@ namespace UnityEngine
 			Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
 			bool wasActive = gameObject.activeInHierarchy;
 			if (m_Parent != null) m_Parent.m_Children.Remove(this); else Engine.Unroot(gameObject);
-			m_Parent = p;
+			m_Parent = p; s_Version++; Engine.s_TreeVersion++;
 			if (p != null) p.m_Children.Add(this); else Engine.Register(gameObject);
 			if (worldPositionStays)
 			{
@@ -39,15 +61,15 @@ namespace UnityEngine
 		}
 		static float Div(float a, float b) { return b == 0 ? a : a / b; }
 
-		public Vector3 lossyScale { get { Vector3 s = localScale; return m_Parent == null ? s : Vector3.Scale(m_Parent.lossyScale, s); } }
+		public Vector3 lossyScale { get { Refresh(); return m_LossyScale; } }
 		public Quaternion rotation
 		{
-			get { return m_Parent == null ? localRotation : m_Parent.rotation * localRotation; }
+			get { Refresh(); return m_Rotation; }
 			set { localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
 		}
 		public Vector3 position
 		{
-			get { return m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition); }
+			get { Refresh(); return m_Position; }
 			set { localPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
@@ -80,7 +102,7 @@ namespace UnityEngine
 		public void SetSiblingIndex(int index)
 		{
 			if (m_Parent == null) return;
-			var list = m_Parent.m_Children; list.Remove(this);
+			var list = m_Parent.m_Children; list.Remove(this); Engine.s_TreeVersion++;
 			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }

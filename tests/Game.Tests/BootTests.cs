@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -23,16 +24,26 @@ namespace Game.Tests
 			Assert.DoesNotContain("[exception]", output);
 		}
 
+		/// <summary>
+		/// One run shared with the puzzle tests: the idle title's whole attract cycle (Howto, Ranking, Howto,
+		/// Ranking, Howto, then the Advertise demo of CPU against CPU), dumped at the ranking board and every
+		/// 1500 frames of the demo, whose game over returns to Logo.
+		/// </summary>
+		internal static readonly System.Lazy<string> IdleRun = new System.Lazy<string>(() => HostProcess.Run(
+			"16000 dump\n" + string.Concat(System.Linq.Enumerable.Range(0, 11).Select(i => (49500 + i * 1500) + " dump\n")), "--frames", "66000"));
+
 		[Fact]
-		public void IdleTitleCyclesHowtoAndTheRankingBoard()
+		public void IdleTitleCyclesHowtoTheRankingBoardAndTheDemo()
 		{
-			string output = HostProcess.Run("16000 dump\n", "--frames", "17000");
-			int howto = output.IndexOf("[scene] Howto");
-			int ranking = output.IndexOf("[scene] Ranking");
-			Assert.True(howto > 0 && ranking > howto);
-			Assert.Contains("[scene] Title", output.Substring(howto, ranking - howto));
+			string output = IdleRun.Value;
+			int at = -1;
+			foreach (string scene in new[] { "Logo", "Title", "Howto", "Title", "Ranking", "Title", "Howto", "Title", "Ranking", "Title", "Howto", "Title", "Advertise" })
+			{
+				int next = output.IndexOf("[scene] ", at + 1);
+				Assert.Equal("[scene] " + scene, output.Substring(next, ("[scene] " + scene).Length));
+				at = next;
+			}
 			Assert.Contains("OkasiRankingBoard", output.Substring(output.IndexOf("[dump] frame 16000 scene Ranking")));
-			Assert.Contains("[scene] Title", output.Substring(ranking));
 			Assert.DoesNotContain("[exception]", output);
 		}
 	}
