@@ -64,5 +64,19 @@ namespace Game.Tests
 			Assert.Contains("se_all/Ui_Attack", demo);
 			Assert.Contains(FilledCells(demo), c => c.Contains("[image game_block_cat"));
 		}
+
+		[Fact]
+		public void PlayerKeysMoveAndRotateTheFallingPieceAgainstTheCpu()
+		{
+			// The puzzle scene played on its own (as the editor plays it) is a stage against the CPU on the
+			// right; Start hands the pad to the game, Left is held and Z (button 1) turns the piece.
+			string output = HostProcess.Run("100 down Return\n105 up Return\n200 down LeftArrow\n400 down Z\n405 up Z\n1000 dump\n", "--scene", "Puzzle", "--frames", "1001");
+			Assert.Contains("se_all/Ui_Block_Roll", output);
+			List<string> filled = FilledCells(output);
+			List<string> left = filled.Where(c => c.StartsWith("left_cell_")).ToList();
+			Assert.NotEmpty(left);
+			Assert.All(left, c => Assert.True(int.Parse(c.Split('_')[2]) <= 1, c));
+			Assert.Contains(filled, c => c.StartsWith("right_cell_"));
+		}
 	}
 }
