@@ -1,5 +1,6 @@
 /*
- * Routes the story to its next step on the first update only. It advances the stage and, if the
+ * Routes the story to its next step on the first update once the scene has faded in (GameMgr
+ * ignores a scene change asked for during the fade-in). It advances the stage and, if the
  * story has ended, sends the drama to Credit and the credits on to Logo; otherwise the drama
  * returns to Puzzle. It then opens Drama.
  */
@@ -23,7 +24,7 @@ public class SceneEyeCatch : SceneBase
 	public override void UpdateExec()
 	{
 		SceneEyeCatch.eStep step = now_step;
-		if (step == SceneEyeCatch.eStep.Next)
+		if (step == SceneEyeCatch.eStep.Next && GameMgr.Instance.Mode == GameMgr.eMode.Main)
 		{
 			// The step is moved on first, so later frames never advance the stage a second time.
 			now_step = SceneEyeCatch.eStep.NextDone;

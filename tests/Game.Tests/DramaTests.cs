@@ -24,5 +24,34 @@ namespace Game.Tests
 			Assert.Contains("[scene] Puzzle", dumps[2]);
 			Assert.DoesNotContain("[exception]", output);
 		}
+			/// <summary>
+		/// A stage won goes through the eye-catch: it moves the story on to the next stage of the
+		/// character's list (chara_1: stage 2 against chara_3 on background 3), whose drama returns to the stage.
+		/// </summary>
+		[Fact]
+		public void TheEyeCatchPlaysTheNextStagesDramaThenItsStage()
+		{
+			string output = HostProcess.Run("200 dump\n", "--scene", "EyeCatch", "--frames", "500");
+			Assert.Contains("[scene] EyeCatch\n[scene] Drama\n", output);
+			string dump = output.Substring(output.IndexOf("[dump]"));
+			Assert.Contains("[image adv_BG_3_1]", dump);
+			Assert.Contains("NameImage [image adv_name_1]", dump);
+			Assert.Contains("NameImage [image adv_name_3]", dump);
+			Assert.Contains("[scene] Puzzle", dump);
+			Assert.Contains("voice chara_voice_03/GameStart", dump);
+			Assert.DoesNotContain("[exception]", output);
+		}
+
+		[Fact]
+		public void TheCreditsShowBothStaffPagesAndTheGameOverThenLeave()
+		{
+			string output = HostProcess.Run("60 dump\n700 dump\n", "--scene", "Credit", "--frames", "900");
+			string[] dumps = output.Split("[dump]");
+			Assert.Contains("staff_1 [image staff_1]", dumps[1]);
+			Assert.Contains("staff_2 [image staff_2]", dumps[1]);
+			Assert.Contains("gameover_bg_img", dumps[2]);
+			Assert.Contains("[scene] Title", dumps[2]);
+			Assert.DoesNotContain("[exception]", output);
+		}
 	}
 }
