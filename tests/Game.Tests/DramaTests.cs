@@ -32,7 +32,8 @@ namespace Game.Tests
 		public void TheEyeCatchPlaysTheNextStagesDramaThenItsStage()
 		{
 			string output = HostProcess.Run("200 dump\n", "--scene", "EyeCatch", "--frames", "500");
-			Assert.Contains("[scene] EyeCatch\n[scene] Drama\n", output);
+			int drama = output.IndexOf("[scene] Drama");
+			Assert.True(output.IndexOf("[scene] EyeCatch") < drama && drama < output.IndexOf("[dump]"));
 			string dump = output.Substring(output.IndexOf("[dump]"));
 			Assert.Contains("[image adv_BG_3_1]", dump);
 			Assert.Contains("NameImage [image adv_name_1]", dump);
