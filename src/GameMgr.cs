@@ -2,8 +2,8 @@
  * Runs the scene flow. Each scene registers itself when it starts; GameMgr initialises it, fades
  * it in and calls its UpdateExec every frame. ChangeScene fades out (the image switch-in or a
  * colour fade), lets the old scene exit, loads the next scene by its name in
- * GameDefine.SceneNameTbl and fades the new one in once it is ready. Requests made while a change
- * is running are ignored.
+ * GameDefine.SceneNameTbl and fades the new one in once it is ready. Requests made before the
+ * next scene is loaded are ignored; one made by the new scene while it fades in is taken.
  */
 using System.Collections;
 using UnityEngine;
@@ -35,6 +35,7 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 
 	private SceneBase m_Scene;
 	private bool m_isSceneReady = false;
+	private bool m_isLeaving = false;
 	private bool m_Booted = false;
 	private eFade m_Fade = eFade.ImageFade;
 	private float m_FadeTime = FADE_TIME;
@@ -80,7 +81,8 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 
 	public void ChangeScene(GameDefine.eScene next, bool isFade, Color color, float time, eFade fade)
 	{
-		if (Mode == eMode.ChangeScene) { return; }
+		if (m_isLeaving) { return; }
+		m_isLeaving = true;
 		Mode = eMode.ChangeScene;
 		// The scene that is left runs no more frames.
 		m_isSceneReady = false;
@@ -108,6 +110,7 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 
 	private IEnumerator InitScene(SceneBase scene)
 	{
+		m_isLeaving = false;
 		scene.Init();
 		scene.SetInitDone();
 		m_isSceneReady = true;
@@ -115,10 +118,11 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 		{
 			yield return new WaitUntil(() => scene == null || scene.IsInitDone);
 		}
+		if (m_isLeaving) { yield break; }
 		if (m_Fade == eFade.ImageFade) { FadeSwitchin.Instance.SetFadeIN(m_FadeTime); }
 		else { ScreenFader.Instance.SetFadeIn(m_FadeTime); }
 		yield return null;
-		Mode = eMode.Main;
+		if (!m_isLeaving) { Mode = eMode.Main; }
 	}
 
 	void Update()

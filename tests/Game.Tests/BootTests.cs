@@ -26,11 +26,12 @@ namespace Game.Tests
 
 		/// <summary>
 		/// One run shared with the puzzle tests: the idle title's whole attract cycle (Howto, Ranking, Howto,
-		/// Ranking, Howto, then the Advertise demo of CPU against CPU), dumped at the ranking board and every
-		/// 1500 frames of the demo, whose game over returns to Logo.
+		/// Ranking, Howto, then the Advertise demo of CPU against CPU), dumped every 1500 frames of the demo,
+		/// whose game over returns to Logo. The ranking board, whose download the unauthenticated cabinet
+		/// cannot make, goes back to the title at once.
 		/// </summary>
 		internal static readonly System.Lazy<string> IdleRun = new System.Lazy<string>(() => HostProcess.Run(
-			"16000 dump\n" + string.Concat(System.Linq.Enumerable.Range(0, 11).Select(i => (49500 + i * 1500) + " dump\n")), "--frames", "66000"));
+			string.Concat(System.Linq.Enumerable.Range(0, 11).Select(i => (46500 + i * 1500) + " dump\n")), "--frames", "62000"));
 
 		[Fact]
 		public void IdleTitleCyclesHowtoTheRankingBoardAndTheDemo()
@@ -43,7 +44,7 @@ namespace Game.Tests
 				Assert.Equal("[scene] " + scene, output.Substring(next, ("[scene] " + scene).Length));
 				at = next;
 			}
-			Assert.Contains("OkasiRankingBoard", output.Substring(output.IndexOf("[dump] frame 16000 scene Ranking")));
+			Assert.Contains("接続にしっぱい", output);
 			Assert.DoesNotContain("[exception]", output);
 		}
 	}
