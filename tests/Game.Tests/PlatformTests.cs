@@ -23,5 +23,27 @@ namespace Game.Tests
 			Assert.Contains("[scene] CharaSelect", afterCoin);
 			Assert.Contains("[text \"CREDIT (S) 0\"]", afterCoin);
 		}
+
+		[Fact]
+		public void AContinueTakenSpendsACreditAndOneNotTakenRunsOutToTheLogo()
+		{
+			// Hitori with a credit; the drama is advanced to the stage, where the player lets the pieces pile
+			// up. A coin comes in during the stage and Start is pressed now and then until frame 6000.
+			string script = "400 down Return\n405 up Return\n450 down RightArrow\n455 up RightArrow\n470 down Z\n475 up Z\n"
+				+ "650 coin\n700 down Z\n705 up Z\n1100 down Z\n1105 up Z\n1325 down Z\n1328 up Z\n3000 coin\n6100 dump\n";
+			for (int frame = 3300; frame < 6000; frame += 100) script += frame + " down Return\n" + (frame + 5) + " up Return\n";
+			string output = HostProcess.Run(script, "--frames", "10500");
+			int stage = output.IndexOf("[scene] Puzzle");
+			int lose = output.IndexOf("J_Lose", stage);
+			int retry = output.IndexOf("[scene] Puzzle", lose);
+			Assert.True(stage > 0 && lose > stage && retry > lose, "the lost stage is not played again after the continue");
+			Assert.Contains("se_all/Ui_Ok", output.Substring(lose, retry - lose));
+			Assert.Contains("[text \"CREDIT (S) 0\"]", output.Substring(output.IndexOf("[dump] frame 6100")));
+			// The second loss, with no credit left, counts down to the game over and the logo.
+			string last = output.Substring(output.IndexOf("J_Lose", retry));
+			Assert.True(last.Split("se_all/Ui_Move").Length > 10, "no countdown");
+			Assert.Contains("[scene] Logo", last);
+			Assert.DoesNotContain("[exception]", output);
+		}
 	}
 }
