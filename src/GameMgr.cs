@@ -36,6 +36,8 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 	private SceneBase m_Scene;
 	private bool m_isSceneReady = false;
 	private bool m_isLeaving = false;
+	// Layouts the scene built on the display layers, which outlive the scene object.
+	private readonly System.Collections.Generic.List<GameObject> m_SceneLayouts = new System.Collections.Generic.List<GameObject>();
 	private bool m_Booted = false;
 	private eFade m_Fade = eFade.ImageFade;
 	private float m_FadeTime = FADE_TIME;
@@ -63,6 +65,12 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 	public GameObject GetSubGamePrefab(SubGamePrefab type)
 	{
 		return Instantiate(Resources.Load<GameObject>("SubGame/" + type));
+	}
+
+	/// <summary>A layout built on a display layer while a scene runs is destroyed when the scene is left.</summary>
+	public void EntrySceneLayout(GameObject layout)
+	{
+		if (m_Scene != null) { m_SceneLayouts.Add(layout); }
 	}
 
 	public void EntryScene(SceneBase scene)
@@ -102,6 +110,8 @@ public class GameMgr : SingletonMonoBehaviour<GameMgr>
 		}
 		if (m_Scene != null) { m_Scene.Exit(); }
 		m_Scene = null;
+		foreach (GameObject layout in m_SceneLayouts) { if (layout != null) { Destroy(layout); } }
+		m_SceneLayouts.Clear();
 		// Changed settings are written at scene changes, as SaveDataMgr.Save expects.
 		SaveDataMgr.Instance.Save();
 		Apm3Module.Instance.SetModuleStateFromScene(next);

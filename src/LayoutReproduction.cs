@@ -26,6 +26,7 @@ public class LayoutReproduction : LayoutImage
 		root.image = root.gameObject.AddComponent<Image>();
 		root.image.enabled = false;
 		root.BuildChildren(root);
+		if (parent == null && GameMgr.Instance != null) { GameMgr.Instance.EntrySceneLayout(root.gameObject); }
 		return root;
 	}
 
