@@ -40,6 +40,24 @@ namespace Game.Tests
 			Assert.Contains("result_lose [spine result_lose result_lose", result);
 			Assert.Contains("tscore_num [text \"", result);
 			Assert.DoesNotContain("[exception]", output.Substring(0, logo));
+			// The score goes to the ranking send, but the never-authenticated cabinet has no player data: no record is kept.
+			Assert.Contains("ランキング送信開始", output.Substring(play, logo - play));
+			Assert.Contains("ABaaSGs使わないかデータが不正のためいきなり終了", output.Substring(play, logo - play));
+			Assert.DoesNotContain("ハイスコア更新", output);
+		}
+
+		[Fact]
+		public void RankScoreOrdersByScoreFirstAndTheRecordPacksScoreTimeAndCombo()
+		{
+			// A higher score (in tens) outranks any play time; at equal score the faster play ranks higher.
+			Assert.True(RankingData.CalcRankScore(130, 600000, 1, 0) > RankingData.CalcRankScore(120, 1000, 9, 0));
+			Assert.True(RankingData.CalcRankScore(6000, 10000, 1, 0) > RankingData.CalcRankScore(6000, 20000, 1, 0));
+			Assert.Equal(12345205u, RankingData.CalcRankScore(123450, 60000, 0, 0));
+			var misc = new RankingData.MiscDetail(RankingData.CalcDetailScore(1234, 65000, 7, 0));
+			Assert.Equal(1234, misc.score);
+			Assert.Equal(65000.0, misc.milli_second);
+			Assert.Equal(7, misc.max_combo);
+			Assert.Equal("000:01:05.000", misc.StrTime);
 		}
 	}
 }
