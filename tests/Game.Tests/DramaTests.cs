@@ -25,6 +25,21 @@ namespace Game.Tests
 			Assert.DoesNotContain("[exception]", output);
 		}
 			/// <summary>
+		/// Left idle, the player loses the first stage to the CPU; the continue counts down, and a credit
+		/// with Start plays the stage again.
+		/// </summary>
+		[Fact]
+		public void ALostStageOffersTheContinueWhichPlaysTheStageAgain()
+		{
+			string output = HostProcess.Run(ToDrama + "4400 dump\n4410 coin\n4430 down Return\n4435 up Return\n", "--frames", "4700");
+			int dump = output.IndexOf("[dump] frame 4400 scene Puzzle");
+			Assert.True(dump > output.IndexOf("[scene] Puzzle"));
+			Assert.Matches("continue_num \\[text \"[0-9]\"\\]", output.Substring(dump));
+			Assert.Contains("[scene] Puzzle", output.Substring(dump));
+			Assert.DoesNotContain("[exception]", output);
+		}
+
+		/// <summary>
 		/// A stage won goes through the eye-catch: it moves the story on to the next stage of the
 		/// character's list (chara_1: stage 2 against chara_3 on background 3), whose drama returns to the stage.
 		/// </summary>
