@@ -24,7 +24,8 @@ namespace Game.Tests
 			Assert.Contains("[scene] Puzzle", dumps[2]);
 			Assert.DoesNotContain("[exception]", output);
 		}
-			/// <summary>
+
+		/// <summary>
 		/// A stage won goes through the eye-catch: it moves the story on to the next stage of the
 		/// character's list (chara_1: stage 2 against chara_3 on background 3), whose drama returns to the stage.
 		/// </summary>
