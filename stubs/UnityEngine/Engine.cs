@@ -264,10 +264,20 @@ namespace UnityEngine
 			if (s_PendingScene != null) LoadPendingScene();
 		}
 
-		/// <summary>Runs frames until the given count is reached or the game quits.</summary>
-		public static void Run(int frames)
+		/// <summary>Runs frames until the given count is reached or the game quits; with maxFps above 0, no faster than that many frames a wall-clock second, as the player runs in real time.</summary>
+		public static void Run(int frames, double maxFps = 0)
 		{
-			for (int i = 0; i < frames && !s_Quit; i++) Step();
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			double next = 0;
+			for (int i = 0; i < frames && !s_Quit; i++)
+			{
+				Step();
+				if (maxFps <= 0) continue;
+				// A slow frame is not made up for by a burst of fast ones after it.
+				next = System.Math.Max(next + 1 / maxFps, clock.Elapsed.TotalSeconds - 1 / maxFps);
+				double ahead = next - clock.Elapsed.TotalSeconds;
+				if (ahead > 0) System.Threading.Thread.Sleep(System.TimeSpan.FromSeconds(ahead));
+			}
 			if (!s_Quit) Quit();
 		}
 

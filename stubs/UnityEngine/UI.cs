@@ -14,6 +14,8 @@ namespace UnityEngine
 		public float alpha { get; set; } = 1f;
 		public bool interactable { get; set; } = true;
 		public bool blocksRaycasts { get; set; } = true;
+		// A group drawn see-through (a dimmed button) shows its alpha in the dump.
+		internal override string Describe() { return isActiveAndEnabled && alpha < 1f ? "[alpha " + alpha.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + "]" : null; }
 	}
 }
 
