@@ -78,5 +78,13 @@ namespace Game.Tests
 			Assert.All(left, c => Assert.True(int.Parse(c.Split('_')[2]) <= 1, c));
 			Assert.Contains(filled, c => c.StartsWith("right_cell_"));
 		}
+
+		[Fact]
+		public void StartDuringTheDemoGoesToTheTitle()
+		{
+			string output = HostProcess.Run("600 down Return\n605 up Return\n", "--scene", "Advertise", "--frames", "900");
+			Assert.Contains("[scene] Title", output.Substring(output.IndexOf("[scene] Advertise")));
+			Assert.DoesNotContain("[scene] Logo", output);
+		}
 	}
 }
