@@ -1,7 +1,8 @@
 /*
  * Holds one child object per display layer, in drawing order from BG to Fader, under the object
  * GameMgr keeps across scenes. EntryDispObj moves an object under its layer, and GetDispCanvas
- * returns the layer's transform. None leaves the object where it is.
+ * returns the layer's transform. None leaves the object where it is. Layout nodes entered while a
+ * scene runs are handed to GameMgr, which destroys them when the scene is left.
  */
 using UnityEngine;
 
@@ -44,5 +45,7 @@ public class CanvasMgr : SingletonMonoBehaviour<CanvasMgr>
 	{
 		if (sort == eDispSort.None) { return; }
 		obj.transform.SetParent(GetDispCanvas(sort), false);
+		// A layout node put on a layer by a scene goes with the scene.
+		if (obj.GetComponent<LayoutImage>() != null) { GameMgr.Instance.EntrySceneLayout(obj); }
 	}
 }

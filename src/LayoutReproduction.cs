@@ -26,7 +26,6 @@ public class LayoutReproduction : LayoutImage
 		root.image = root.gameObject.AddComponent<Image>();
 		root.image.enabled = false;
 		root.BuildChildren(root);
-		if (parent == null && GameMgr.Instance != null) { GameMgr.Instance.EntrySceneLayout(root.gameObject); }
 		return root;
 	}
 
