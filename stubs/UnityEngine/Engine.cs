@@ -42,7 +42,6 @@ namespace UnityEngine
 		static MonoBehaviour[] s_Behaviours;
 		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
 		internal static IEnumerable<GameObject> Roots() { return s_Roots.Where(g => !g.m_Destroyed && !g.m_IsAsset).ToArray(); }
-		internal static IEnumerable<GameObject> AllObjects() { return Roots().SelectMany(g => g.SelfAndDescendants(true)).ToArray(); }
 		/// <summary>The objects active in the hierarchy: inactive branches are not walked.</summary>
 		internal static IEnumerable<GameObject> ActiveObjects()
 		{
@@ -390,7 +389,7 @@ namespace UnityEngine
 		/// <summary>A pointer click on the first active, interactable button of that name.</summary>
 		static void Click(string name)
 		{
-			UI.Button button = AllObjects().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<UI.Button>()).FirstOrDefault(b => b != null && b.interactable);
+			UI.Button button = ActiveObjects().Where(g => g.name == name).Select(g => g.GetComponent<UI.Button>()).FirstOrDefault(b => b != null && b.interactable);
 			if (button != null) button.onClick.Invoke();
 		}
 

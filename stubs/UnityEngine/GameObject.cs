@@ -146,10 +146,10 @@ namespace UnityEngine
 					}
 				return null;
 			}
-			return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+			return Engine.ActiveObjects().FirstOrDefault(g => g.name == name);
 		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+		public static GameObject FindGameObjectWithTag(string tag) { return Engine.ActiveObjects().FirstOrDefault(g => g.tag == tag); }
+		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.ActiveObjects().Where(g => g.tag == tag).ToArray(); }
 	}
 }
