@@ -24,9 +24,9 @@ namespace Game.Tests
 				at = Next(output, "[scene] Puzzle", at);
 				at = Next(output, "voice chara_voice_0" + opponent + "/GameStart", at);
 				at = Next(output, "J_Win", at);
-				Assert.DoesNotContain("J_Lose", output.Substring(0, at));
 				at = Next(output, "[scene] EyeCatch", at);
 			}
+			Assert.DoesNotContain("J_Lose", output.Substring(0, at));
 			int ending = Next(output, "[scene] Drama", at);
 			int credit = Next(output, "[scene] Credit", ending);
 			Assert.DoesNotContain("[scene] Puzzle", output.Substring(ending, credit - ending));
