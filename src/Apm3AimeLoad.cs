@@ -470,6 +470,9 @@ public class Apm3AimeLoad : SingletonMonoBehaviour<Apm3AimeLoad>
                             send_data.user.user_id = temp_user_id;
                             send_data.user.rankings = new SendDownloadUserData_User_Ranking[] { new SendDownloadUserData_User_Ranking() { ranking_id = 1, type = 0 , teid = 0 } ,  new SendDownloadUserData_User_Ranking() { ranking_id = 2, type = 0 , teid = 0 } };
                             Apm3ABaaSGsModule.Instance.DownloadUserData(send_data,true,(ABAASGS_STATUS status, string json) =>{
+                                if (phase == MainLoopPhase.OutUI) {
+                                    return;
+                                }
                                 // A non-unique user id or any library failure is shown as the
                                 // double-login message.
                                 if(status.serverStatus.abaasGsStatus == (int)ABaaSGs.ABAASGS_SERVER_CODE.USERID_NOT_UNIQUE ||status.libStatus != ABAASGS_LIB_CODE.SUCCESS) {
@@ -516,6 +519,9 @@ public class Apm3AimeLoad : SingletonMonoBehaviour<Apm3AimeLoad>
                                     upload_data.user.savedata = data.user.savedata;
                                     upload_data.rankings = null;//未指定
                                     Apm3ABaaSGsModule.Instance.UploadUserData(upload_data,true,(ABAASGS_STATUS status2, string recvJson)=> {
+                                        if (phase == MainLoopPhase.OutUI) {
+                                            return;
+                                        }
                                         if(Apm3ABaaSGsModule.ISApiSuccess(status2) == false) {
                                             // The loading image stays on here and is hidden by the
                                             // ErrorExit phase on the next step.
