@@ -131,6 +131,7 @@ public class Apm3AllDotNetUI : SingletonMonoBehaviour<Apm3AllDotNetUI>
 		{
 			_alldotnet_icon_img.sprite	= net_state_icon[(int)state];
 			_alldotnet_mes_text.text	= alldotnet_state_message[(int)state];
+			is_add_emoney_worning = false;
 			_alldotnet_mes_text.enabled = !_check_force_green_time;
 
 			_now_net_state	= state;
@@ -176,6 +177,18 @@ public class Apm3AllDotNetUI : SingletonMonoBehaviour<Apm3AllDotNetUI>
 		bool alive = ApmDll.Auth.IsGood();
 		alime_alldotnet = alive;
 
+		// The timer is checked on every poll, whatever the authentication state.
+		if (_check_force_green_time)
+		{
+			//	初期化から指定時間が経てば、色明記メッセージを強制オンにしない
+			if ((System.DateTime.Now - _init_time).TotalSeconds >= _force_green_time)
+			{
+				_check_force_green_time = false;
+
+				_alldotnet_mes_text.enabled = true;
+			}
+		}
+
 		if(alive)
 		{
 			bool aime_alive = ApmDll.Aime.IsDBAlive();
@@ -197,20 +210,6 @@ public class Apm3AllDotNetUI : SingletonMonoBehaviour<Apm3AllDotNetUI>
 					SingletonMonoBehaviour<OnlineVSModule>.Instance.Init();
 				}
 			}
-
-			// The timer is only checked while authentication is good, so the message text can stay
-			// hidden past 15 seconds while auth is down.
-			if (_check_force_green_time)
-			{
-				//	初期化から指定時間が経てば、色明記メッセージを強制オンにしない
-				if ((System.DateTime.Now - _init_time).TotalSeconds >= _force_green_time)
-				{
-					_check_force_green_time = false;
-
-					_alldotnet_mes_text.enabled = true;
-				}
-			}
-
 
 			alive_aime = aime_alive;
 			alive_abaasgs = aims_alive;
@@ -322,7 +321,7 @@ public class Apm3AllDotNetUI : SingletonMonoBehaviour<Apm3AllDotNetUI>
 			vec = new Vector2(0f,0.5f);
 			_alldotnet_mes_text.rectTransform.anchorMax = vec;
 			_alldotnet_mes_text.rectTransform.anchorMin = vec;
-			_alldotnet_mes_text.alignment = TextAnchor.MiddleRight;
+			_alldotnet_mes_text.alignment = TextAnchor.UpperRight;
 			break;
 		case ePos.RightDown:
 			vec = new Vector2(0f,0.5f);
