@@ -619,7 +619,7 @@ public class Apm3Module : SingletonMonoBehaviour<Apm3Module> {
     /// <param name="f"></param>
     public void SetEnableHomeExit( bool f )
     {
-        enable_home_exit_flag = true;
+        enable_home_exit_flag = f;
     }
     [SerializeField,Custom.Disable] bool enable_home_exit_flag = true;      //ホームボタンでの終了を有効にするかどうか
     [SerializeField,Custom.Disable] bool enable_advertise_sound = true;      //デモ画面でサウンドを有効にする
