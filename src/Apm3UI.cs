@@ -3,7 +3,7 @@
  * fills them with free-play, insert-coin or press-start text from the credit state. Create makes
  * the GameObject and Init builds the two texts once. Each frame, Update refreshes the credit text
  * and then blinks the main text faster when a start is possible. SetMainTextCredit redraws only
- * when the credit count or remaining coin count has changed, and changing TextMode resets the
+ * when the credit count, remaining coin count or free-play setting has changed, and changing TextMode resets the
  * cached credit so the next frame redraws. Update does nothing until the module instance exists
  * and reports its DLL as valid.
  */
@@ -67,6 +67,7 @@ public class Apm3UI : MonoBehaviour
 	/// </summary>
 	private uint last_credit = 9999u;
 	private uint remain_credit = 9999u;
+	private bool last_fp;
 
 	private const float insert_flash_rate	= 10.0f;
 	private const float canplay_flash_rte	= 5.5f;
@@ -227,11 +228,13 @@ public class Apm3UI : MonoBehaviour
 		uint credit  = Apm3Module.Instance.GetCredit();
 		uint rem_cr = ApmDll.Credit.GetRemain();
 
-		// Skips the rebuild unless one of the two counts differs from the last drawn values.
+		// Skips the rebuild unless one of the two counts or the free-play setting differs from the last drawn values.
 		if ((last_credit == credit)
-		 && (remain_credit == rem_cr)) {
+		 && (remain_credit == rem_cr)
+		 && (last_fp == fp)) {
 			return;
 		}
+		last_fp = fp;
 		//クレジット表示を更新したよ
 		if (last_credit != credit) {
 			last_credit = credit;
@@ -283,6 +286,8 @@ public class Apm3UI : MonoBehaviour
 						can_play = true;
 					} else if ( Apm3Module.Instance.IsGameCostEnough( 1 ) ) {
 						can_play = true;
+					} else {
+						can_play = false;
 					}
 				}
 			
