@@ -26,21 +26,25 @@ namespace ApmDll
         /// <summary>
         /// セットアップ成功確認.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Backup_isSetupSucceeded();
 
         /// <summary>
         /// インデックス指定のバックアップ.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Backup_saveRecord(ulong recordIndex);
 
         /// <summary>
         /// アドレス指定のバックアップ.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Backup_saveRecordByAddress(nint recordAddress);
 
         /// <summary>
         /// バックアップ情報のセットアップ.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Backup_setupRecords(BackupRecord[] records, uint recordCount);
 
         #endregion
@@ -132,6 +136,7 @@ namespace ApmDll
         {
             // Lookups go by delegate type. A field stays null for any function the manager does
             // not supply, and the wrappers below test for that before calling.
+            _dll_func_SetupRecords = apm_dll_mgr.GetDelegate<Backup_setupRecords>();
             _dll_func_SaveRecord = apm_dll_mgr.GetDelegate<Backup_saveRecord>();
             _dll_func_SaveRecordByAddress = apm_dll_mgr.GetDelegate<Backup_saveRecordByAddress>();
             _dll_func_IsSetupSucceeded = apm_dll_mgr.GetDelegate<Backup_isSetupSucceeded>();
@@ -145,6 +150,7 @@ namespace ApmDll
         {
             // After this, every wrapper in the class returns false, or InvalidCall, until
             // InitDllFunc runs again.
+            _dll_func_SetupRecords = null;
             _dll_func_SaveRecord = null;
             _dll_func_SaveRecordByAddress = null;
             _dll_func_IsSetupSucceeded = null;
