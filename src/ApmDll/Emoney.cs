@@ -46,12 +46,13 @@ namespace ApmDll
         /// <summary>
         /// メインウインドウ表示確認.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Emoney_isOpenMainWindow();
 
         /// <summary>
         /// サウンド登録.
         /// </summary>
-        private delegate void Emoney_setSoundHook();
+        private delegate void Emoney_setSoundHook(HookFunc hook);
 
         #endregion
 
@@ -66,6 +67,11 @@ namespace ApmDll
         ///  Emoney_setSoundHook.
         /// </summary>
         private static Emoney_setSoundHook _dll_func_SetSoundHook = null;
+
+        /// <summary>
+        ///  Registered hook, kept referenced while native code may call it.
+        /// </summary>
+        private static HookFunc _sound_hook = null;
 
         #endregion
 
@@ -112,7 +118,8 @@ namespace ApmDll
             // This is a no-op when the function was not found.
             if (_dll_func_SetSoundHook != null)
             {
-                _dll_func_SetSoundHook();
+                _sound_hook = hook;
+                _dll_func_SetSoundHook(hook);
             }
         }
 
