@@ -19,11 +19,13 @@ namespace ApmDll
         /// <summary>
         /// 致命的な例外の発生確認.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Error_isOccurred();
 
         /// <summary>
         /// DrawDeviceLost状態への移行.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Error_setDeviceLost();
 
         #endregion
