@@ -101,7 +101,7 @@ public class ButtonMenu : MonoBehaviour
         this.decide_btn = null;
         this.cursor_index = 0;
 
-        ApplyState(false);
+        ApplyState(true);
 
     }
 
