@@ -58,7 +58,10 @@ public class DramaCommandBase : MonoBehaviour
 
 	public virtual void OnCommandPars( DramaController owner, string[] cmd_data, int need_length = 0 )
 	{
-		this.CheckLength(need_length, cmd_data);
+		if (!this.CheckLength(need_length, cmd_data))
+		{
+			this.error_parameta = ERROR.MISS_PARAMETA;
+		}
 
 		this.owner = owner;
 		this.c_name = cmd_data[0];
@@ -160,7 +163,7 @@ public class DramaCommandBase : MonoBehaviour
 		{
 			if ( b == false)
 			{
-				StartCoroutine(_start_coroutine);
+				_coroutin = StartCoroutine(_start_coroutine);
 			}else
 			{
 				StopCoroutine(_start_coroutine);
