@@ -75,7 +75,7 @@ public class DramaCommandMes : DramaCommandBase
 				idx = message.Length;
 				this._fukidasi.SetMesText(disp_mes);
 			}
-			else if (disp_time > DramaController.message_dyuraittion)
+			else if (disp_time > DramaController.message_dyuraittion && idx < message.Length)
 			{
 				disp_time = 0f;
 				disp_mes = disp_mes + message[idx++];
