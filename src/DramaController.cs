@@ -260,6 +260,8 @@ public class DramaController : MonoBehaviour
             // entries are still queued after it.
             var action_data = action_list.shift();
             now_action = AnalyzeText(action_data.cmd_list.ToArray(), action_list.Count);
+            if (now_action == null)
+                return;
 
             // Parented before Init so the command starts under _ActionRoot, whose canvas group the
             // log view fades out.
@@ -417,6 +419,11 @@ public class DramaController : MonoBehaviour
         }
         action_list.Clear();
         remain_action_list.Clear();
+        foreach (var ls in disp_spine_list)
+        {
+            ls.DestroySelf();
+            Destroy(ls.gameObject);
+        }
         disp_spine_list.Clear();
     }
 
@@ -747,6 +754,7 @@ public class DramaController : MonoBehaviour
             return ret_base;
         }
 
+        Destroy(go);
         return null;
     }
 
@@ -772,7 +780,11 @@ public class DramaController : MonoBehaviour
         int t = 0;
         if (side is string)
         {
-            Enum.TryParse((string)side, out t);
+            Side s;
+            if (Enum.TryParse((string)side, out s))
+            {
+                t = (int)s;
+            }
         }
 
         if (side is Side)
