@@ -286,6 +286,7 @@ public class DropGroup : MonoBehaviour {
             return;
         }
 
+        this.enable_hitcheck = false;
         // Turns 90 degrees in 0.1 s, waits 0.02 s, then sets enable_hitcheck.
         this.rot_seqence = DOTween.Sequence()
             .SetRelative()
