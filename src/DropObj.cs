@@ -301,6 +301,10 @@ public class DropObj : MonoBehaviour
         }else {
             if( _color != bcolor ) {
                 _anime_data_list = SingletonMonoBehaviour<DropPieceMgr>.Instance.GetBlockAnimeData( DropObjAnimeSheet.ANIME_TYPE.Disturb, bcolor, bstate );
+                play_anime_list_index   = 0;
+                play_anime_frame_index  = 0;
+                play_anime_wait_time    = 0.0f;
+                play_anime_count        = 0;
             }
         }
 
