@@ -519,13 +519,15 @@ public class DropPieceMgr : SingletonMonoBehaviour<DropPieceMgr>
 
     /// <summary>
     /// Integer division happens before FloorToInt, so turn 200 gives 200 / 90 = 2, plus 4 is 6,
-    /// which enables the first six colours; turns 90 to 179 give case 5 with five colours, and
-    /// every other value falls to the default with all seven. Each call replaces the array.
+    /// which enables the first six colours; turns 90 to 179 give case 5 with five colours, turns
+    /// below 90 give case 4 with the starting four, and every other value falls to the default
+    /// with all seven. Each call replaces the array.
     /// </summary>
     public void TokotonArrivalLevelUp(int turn_num)
     {
         switch (Mathf.FloorToInt(turn_num / 90) + 4)
         {
+            case 4: dbg_all_arrival_data.arrival_val_array = new int[] { 1, 1, 1, 0, 1, 0, 0 }; break;
             case 5: dbg_all_arrival_data.arrival_val_array = new int[] { 1, 1, 1, 1, 1, 0, 0 }; break;
             case 6: dbg_all_arrival_data.arrival_val_array = new int[] { 1, 1, 1, 1, 1, 1, 0 }; break;
             default: dbg_all_arrival_data.arrival_val_array = new int[] { 1, 1, 1, 1, 1, 1, 1 }; break;
