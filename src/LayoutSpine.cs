@@ -409,7 +409,7 @@ public class LayoutSpine : MonoBehaviour {
 	/// </summary>
 	public void SetFilipX( bool is_front ) {
 		if( _skel_anime != null) {
-			Vector2 scale = _skel_anime.transform.localScale;
+			Vector3 scale = _skel_anime.transform.localScale;
 			if ( !is_front ) {
 				scale.x = scale.x * -1;
 			}
