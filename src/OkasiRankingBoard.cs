@@ -125,7 +125,7 @@ public class OkasiRankingBoard : MonoBehaviour {
 			// For example, top_offset 10 with five rows maps rows 0 to 4 onto entries 10 to 14,
 			// and rows past the list end are hidden.
 			int data_idx = top_offset + i;
-			item.SetVisible(data_idx < _disp_rank_list.Count);
+			item.SetVisible(i < disp_num && data_idx < _disp_rank_list.Count);
 			// 表示数までセットする
 			if (i < disp_num && data_idx < _disp_rank_list.Count) {
 				// ランキングデータ位置取得
