@@ -235,8 +235,8 @@ public class PadData
 		Key[(int)eBtn.ALeft]  = CheckArrow(eBtn.Left);
 
 
-		foreach ( eBtn btn in System.Enum.GetValues( typeof(eBtn) ) ) {
-			int btn_num = (int)btn;
+		for ( int btn_num = 0; btn_num < (int)eBtn.Max; ++btn_num ) {
+			eBtn btn = (eBtn)btn_num;
 			if ( btn_num >= (int)eBtn.Max ) {
 				continue;
 			}
