@@ -1108,21 +1108,21 @@ public class PuzzleBoard : MonoBehaviour
         {
             if ( start_point_dic.Count > 0 )
             {
-                // Start points are ordered by wait: the first entry, with the smallest wait,
-                // becomes start_index, and only entries with that key play, using at most five of
-                // the side's effect slots from my_side * 5.
-                int start_index = -1;
+                // Start points are ordered by wait: the smallest wait becomes start_index, and only
+                // entries with that wait play, using at most five of the side's effect slots from
+                // my_side * 5.
+                int start_index = int.MinValue;
                 int eno = 0;
 
                 foreach ( var val in start_point_dic.OrderBy( ( a ) => a.Value ) )
                 {
                     bool enable = false;
-                    if ( start_index == -1 )
+                    if ( start_index == int.MinValue )
                     {
-                        start_index = val.Key;
+                        start_index = val.Value;
                         enable = true;
                     }
-                    else if ( start_index == val.Key )
+                    else if ( start_index == val.Value )
                     {
                         enable = true;
                     }
