@@ -1032,6 +1032,7 @@ public class PuzzleCpu : Agent
         GetActionYLineAndRot((int)vectorAction[0], out y_line, out rot_val);
 
         SetDummyPad(y_line, rot_val);
+        last_put_column_idx = y_line;
 
         if (think_data != null && think_data.is_openattack == true)
         {
