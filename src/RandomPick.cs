@@ -35,16 +35,18 @@ public class RandomPick{
 
 		//登場確率を合計
 		int all_value = 0;
-		// The total is summed over the source array, not over the kept entries.
+		// The total is summed over the source array's positive weights, the same as the kept entries.
 		for (int k=0; k < src_rate_array.Length; k++) {
-			all_value += src_rate_array[k];
+			all_value += src_rate_array[k] > 0 ? src_rate_array[k] : 0;
 		}
 
 		//int[all_value] の乱数を生成
 		int r = Mathf.FloorToInt( (float)random.genrand_real1() * all_value );
 		int ret = 0;
 		//乱数が0に対して等確率で存在
-		ret = rate_array[ Mathf.FloorToInt( (float)random.genrand_real1() * rate_array.Count ) ].src_index;
+		if( rate_array.Count > 0 ){
+			ret = rate_array[ Mathf.Min( Mathf.FloorToInt( (float)random.genrand_real1() * rate_array.Count ), rate_array.Count - 1 ) ].src_index;
+		}
 
 		// Example: weights {5,0,3} keep [(2,3),(0,5)] with total 8; r = 4 is not below 3, so r
 		// becomes 1, which is below 5, giving index 0.
