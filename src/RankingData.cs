@@ -63,12 +63,16 @@ public class RankingData : MonoBehaviour {
 
 			MiscDetail my_mdetail;
 			UInt64 misc_v;
-			// A MiscDetail is created only when optional_data parses as a decimal UInt64;
-			// otherwise misc_detail keeps its default.
+			// misc_detail is read from optional_data when it parses as a decimal UInt64, and is
+			// MiscDetail( 0 ) otherwise.
 			if( UInt64.TryParse( src_data.optional_data, out misc_v ))
 			{
 				my_mdetail = new MiscDetail( misc_v );	
 				this.misc_detail = my_mdetail;
+			}
+			else
+			{
+				this.misc_detail = new MiscDetail( 0 );
 			}
 		}
 
