@@ -142,7 +142,7 @@ public class RankingListItem : MonoBehaviour
 	// 文字列表示
 	private void SetText(TextIdx idx, string mes)
 	{
-		text_data[(int)idx].enabled = !string.IsNullOrEmpty(name);
+		text_data[(int)idx].enabled = !string.IsNullOrEmpty(mes);
 
 		// The name is never greyed; other fields are wrapped in a dark rich-text colour tag.
 		if (_uninvalid_flag && idx != TextIdx.Name)
