@@ -195,8 +195,8 @@ public class RankingModule : SingletonMonoBehaviour<RankingModule>
     }
 
     /// <summary>
-    /// Stamps last_time with the moment of storing. The default is slot 0, which is where
-    /// OnGetRanking stores download results.
+    /// Stamps last_time with the moment of storing. The default is slot 0; OnGetRanking stores
+    /// download results in the requested category's slot.
     /// </summary>
     public void SetRankingCache( List<RankingData.DispRankData> src_data, int idx = 0 )
     {
@@ -217,6 +217,7 @@ public class RankingModule : SingletonMonoBehaviour<RankingModule>
 
         // Total (1) maps to slot 0, and Score (2) maps to slot 1.
         int cache_idx = (int)need_category -1 ;
+        this.ranking_get_cache_idx = cache_idx ;
         // A filled slot skips the network entirely. The callback still runs one frame later, so
         // callers get the same deferred timing as a download.
         if( IsCacheEnable( cache_idx ) )
@@ -255,6 +256,7 @@ public class RankingModule : SingletonMonoBehaviour<RankingModule>
         return eNexRet.Success;
     }
     System.Action<eNexRet, List<RankingData.DispRankData>> ranking_get_action;
+    int ranking_get_cache_idx;
 
     bool dummy_connect;
     IEnumerator LastSuccessRankingCallback( int cache_idx = 0 )
@@ -287,8 +289,8 @@ public class RankingModule : SingletonMonoBehaviour<RankingModule>
 
         if ( result == RankingModule.eNexRet.Success )
         {
-            // Stores the rows in slot 0 through SetRankingCache's default index.
-            SetRankingCache( src_data ) ;
+            // Stores the rows in the slot of the most recently requested category.
+            SetRankingCache( src_data, ranking_get_cache_idx ) ;
         }
         
         if (ranking_get_action != null)
@@ -310,7 +312,7 @@ public class RankingModule : SingletonMonoBehaviour<RankingModule>
 
         // 時間経過による昨日が必要なら、送信した時間を、ちゃんとしてください。
         _upload_time = DateTime.Now ;
-        _upload_count = 0 ;
+        if ( elapse_sec.TotalSeconds >= UPLOAD_LIMIT_SECOND ) _upload_count = 0 ;
         _upload_count ++;
 
         DBGLOG( MethodBase.GetCurrentMethod().Name, string.Format( "ランキング送信:{0}:{1}:{2}:{3}", score, total_millisec, max_combo, eat_num)) ;
