@@ -33,9 +33,9 @@ public class ReflectionUtil
 	//publicメソッドを列挙する。
 	public static string[] GetAllMethods<C>(BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.Public) where C : class
 	{
-		// Parameterless GetMethods returns public instance and static methods, including inherited
-		// ones such as ToString and property accessors.
-		MemberInfo[] arr = typeof(C).GetMethods();
+		// The default flags give public instance methods, including inherited ones such as ToString
+		// and property accessors.
+		MemberInfo[] arr = typeof(C).GetMethods(bindingFlags);
 
 		List<string> list;
 		list = new List<string>();
