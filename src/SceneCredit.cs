@@ -114,6 +114,7 @@ public class SceneCredit : SceneBase
 			else if (TorretroPad.IsCancelCredit(pad_data))
 			{
 				GameMgr.Instance.ChangeScene(back_scene, GameMgr.eFade.ImageFade);
+				yield break;
 			}
 
 			wait_time += Time.deltaTime;
@@ -143,6 +144,7 @@ public class SceneCredit : SceneBase
 			else if (TorretroPad.IsCancelCredit(pad_data))
 			{
 				GameMgr.Instance.ChangeScene(back_scene, GameMgr.eFade.ImageFade);
+				yield break;
 			}
 
 			wait_time += Time.deltaTime;
