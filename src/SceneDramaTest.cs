@@ -96,8 +96,11 @@ public class SceneDramaTest : SceneBase
 		GameObject.Destroy(m_BG.gameObject);
 		m_BG = null;
 
-		this._lspine.DestroySelf();
-		GameObject.Destroy(this._lspine.gameObject);
+		if (this._lspine != null)
+		{
+			this._lspine.DestroySelf();
+			GameObject.Destroy(this._lspine.gameObject);
+		}
 		this._lspine = null;
 	}
 
@@ -258,7 +261,7 @@ public class SceneDramaTest : SceneBase
 					_lspine_sub.SetSkin(SingletonMonoBehaviour<SpineDataMgr>.Instance.GetSkinName(next_skin_id));
 					if (bug_test)
 					{
-						_lspine.BugTest();
+						_lspine_sub.BugTest();
 					}
 					else
 					{
