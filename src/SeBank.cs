@@ -52,10 +52,10 @@ public class SeBank : MonoBehaviour
         foreach (AudioSource AS in AS_Arr)
         {
             Debug.Log("コピー:" + AS.name);
-            // Dictionary.Add throws if the name is already cached, for example after GetAudioClip
-            // or when two sources share a name. GetComponentsInChildren also includes a source on
+            // A name that is already cached, for example after GetAudioClip or when two sources
+            // share a name, is overwritten. GetComponentsInChildren also includes a source on
             // this object itself.
-            m_AudioClip.Add(AS.name, null);
+            m_AudioClip[AS.name] = null;
             AudioClip Ac = SoundMgr.CreateCopyClip(AS.clip);
             AS.clip = Ac;
             m_AudioClip[AS.name] = Ac;
