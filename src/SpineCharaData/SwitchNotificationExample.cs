@@ -187,7 +187,7 @@ namespace DramaCommandSpine {
                 }
                 float px;
                 float py;
-                if(cmd_data.Length >= 6) {
+                if(cmd_data.Length >= 7) {
                     
                     // Both coordinates have to parse; otherwise the side position from argument 3
                     // is kept.
@@ -377,9 +377,9 @@ namespace DramaCommandSpine {
         /// </summary>
         public override void Init( Action<int> complete_action) {
             base.Init(complete_action);
-            action_end = false;
             var sp = owner.FindSpine(this.obj_name);
             if(sp != null && pos != null) {
+                action_end = false;
                 sp.LocalMove( pos.Value , time , () => {
                     action_end = true;
                 });
@@ -692,7 +692,7 @@ namespace DramaCommandCommon {
                     this.time = 2f;    
                 }
                 float x,y;
-                if( float.TryParse(cmd_data[2] , out x ) &&
+                if( cmd_data.Length >= 4 && float.TryParse(cmd_data[2] , out x ) &&
                     float.TryParse( cmd_data[3] , out y ) ) {
                         this.power = new Vector3( x,y,0);
                     } else {
