@@ -359,7 +359,7 @@ public class SpineDataMgr : SingletonMonoBehaviour<SpineDataMgr> {
 
         if( lq._conpelte.Count > 0 ) {
             for(int i = 0;i< lq._conpelte.Count;i +=1) {
-                lq._conpelte[ i ].Invoke( spd );
+                if( lq._conpelte[ i ] != null ) lq._conpelte[ i ].Invoke( spd );
             }
         }
         
@@ -383,6 +383,9 @@ public class SpineDataMgr : SingletonMonoBehaviour<SpineDataMgr> {
 
 
     LoadQue FindLoadQ( string name ) {
+        if( _now_loading_que != null && name.Equals( _now_loading_que.file_name ) ) {
+            return _now_loading_que;
+        }
         if(_loadque_list != null) {
             for(int i=0;i<_loadque_list.Count;i+=1) {
                 if(_loadque_list[ i ].file_name.Equals( name ) ) {
