@@ -50,6 +50,7 @@ public struct StateInt
     {
         get
         {
+            if (m_Max == m_Min) return 0.0f;
             return ((float)m_Now - (float)m_Min) / ((float)m_Max - (float)m_Min);
         }
         set
@@ -79,7 +80,7 @@ public struct StateInt
     /// </summary>
     public void Set(int now, int min, int max)
     {
-        this.Min = min;
+        this.m_Min = min;
         this.Max = max;
         this.Now = now;
     }
