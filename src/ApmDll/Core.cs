@@ -24,11 +24,13 @@ namespace ApmDll
         /// <summary>
         /// ゲーム終了.
         /// </summary>
-        private delegate bool Core_exitGame(bool bTest);
+        [return: MarshalAs(UnmanagedType.U1)]
+        private delegate bool Core_exitGame([MarshalAs(UnmanagedType.U1)] bool bTest);
 
         /// <summary>
         /// プロセス終了確認.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Core_isExitNeeded();
 
         #endregion

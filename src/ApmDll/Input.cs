@@ -348,16 +348,19 @@ namespace ApmDll
         /// <summary>
         /// スイッチがonに遷移したか.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Input_isFlipNow(InputSwitch sw);
 
         /// <summary>
         /// ゲームパッド接続状態取得.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Input_isGamepadDetect();
 
         /// <summary>
         /// スイッチを離した瞬間か.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Input_isOffNow(InputSwitch sw);
 
         /// <summary>
@@ -368,16 +371,19 @@ namespace ApmDll
         /// <summary>
         /// スイッチを押した瞬間か.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Input_isOnNow(InputSwitch sw);
 
         /// <summary>
         /// 客切りが開いてるか.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Input_isOpenPewviewWindow();
 
         /// <summary>
         /// ゲームパッド設定変更.
         /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
         private delegate bool Input_setGamepadConfig(InputGamepadConfig config);
 
         #endregion // Dll delegate
