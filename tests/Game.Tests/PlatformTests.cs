@@ -25,6 +25,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheNetworkWarningShowsOnceTheFifteenSecondStartWindowHasPassedWhileAuthenticationStaysDown()
+		{
+			// The start window is counted on the wall clock, so the run goes in real time.
+			string output = HostProcess.Run("60 dump\n960 dump\n", "--fps", "60", "--frames", "980");
+			int late = output.IndexOf("[dump] frame 960");
+			const string warning = "AllDotNetText [text \"ただいまAimeを使用したプレイ、および店内対戦のマッチングができません。\"]";
+			Assert.DoesNotContain(warning, output.Substring(0, late));
+			Assert.Contains(warning, output.Substring(late));
+		}
+
+		[Fact]
 		public void AContinueTakenSpendsACreditAndOneNotTakenRunsOutToTheLogo()
 		{
 			// Hitori with a credit; the drama is advanced to the stage, where the player lets the pieces pile
