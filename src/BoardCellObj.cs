@@ -165,8 +165,8 @@ public class BoardCellObj : MonoBehaviour {
     }
   }
 
-  public bool IsAnimeFinish() {
-    // Returns the piece's IsAnimePlay flag as is; needs a piece to be set.
+  public bool IsAnimePlay() {
+    // Returns the piece's IsAnimePlay flag; needs a piece to be set.
     return drop_piece_obj.IsAnimePlay;
   }
 

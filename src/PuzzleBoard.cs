@@ -1143,8 +1143,8 @@ public class PuzzleBoard : MonoBehaviour
     {
         int side_value = side;
         side = GetSideIndex( side );
-        // Starts true and returns false if any cell object of the side returns true from its
-        // IsAnimeFinish, or if the attack effect for the raw side is still playing; dummy mode
+        // Starts true and returns false if any cell object of the side is still playing its
+        // animation, or if the attack effect for the raw side is still playing; dummy mode
         // checks only the attack effect.
         bool result = true;
         
@@ -1152,7 +1152,7 @@ public class PuzzleBoard : MonoBehaviour
         {
             AllCellObjAction( side, ( BoardCellObj bco, int all_index ) =>
             {
-                if ( bco.IsAnimeFinish() )
+                if ( bco.IsAnimePlay() )
                 {
                     result = false;
                 }
