@@ -241,8 +241,6 @@ public class PadData
 				continue;
 			}
 
-			// None is -1, so it passes the Max check and must be skipped here, or indexing would
-			// throw.
 			if ( btn == eBtn.None ) {
 				continue;
 			}
