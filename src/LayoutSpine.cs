@@ -173,17 +173,16 @@ public class LayoutSpine : MonoBehaviour {
 		_skel_anime = anime;
 	}
 	/// <summary>
-	/// The local names are crossed, but the axes keep their places: x is scaled by 0.0016851852 and
-	/// y by 0.001989584. For example, GetSidePos("L") (-540, -980) becomes about (-0.91, -1.95),
+	/// x is scaled by 0.0016851852 and y by 0.001989584. For example, GetSidePos("L") (-540, -980) becomes about (-0.91, -1.95),
 	/// with z unchanged.
 	/// </summary>
 	Vector3 CanvasPos2WorldPos( Vector3 src ) {
 		//URP_Editorシーン/wk/Scenesの変換
-		float x = src.y * 0.001989584f;
+		float y = src.y * 0.001989584f;
 
-		float y = src.x * 0.0016851852f;
+		float x = src.x * 0.0016851852f;
 
-		Vector3 dest =  new Vector3( y, x, src.z ); 
+		Vector3 dest =  new Vector3( x, y, src.z ); 
 		return dest;
 	}
 
