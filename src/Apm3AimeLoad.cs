@@ -157,7 +157,7 @@ public class Apm3AimeLoad : SingletonMonoBehaviour<Apm3AimeLoad>
         InitReference();
         phase = MainLoopPhase.DBAlive;
         is_acode_confirm = card_coard_check;
-        load_limit_time = 99.0f;
+        load_limit_time = Apm3Const.AIME_LOAD_LIMIT_TIME;
     }
 
     private bool one_send = false;
@@ -337,7 +337,7 @@ public class Apm3AimeLoad : SingletonMonoBehaviour<Apm3AimeLoad>
                             phase = MainLoopPhase.Polling;
                         }
                         else {
-                            load_limit_time = 99.0f;
+                            load_limit_time = Apm3Const.AIME_LOAD_LIMIT_TIME;
                         }
                     }
 

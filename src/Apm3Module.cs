@@ -47,10 +47,10 @@ public class Apm3Module : SingletonMonoBehaviour<Apm3Module> {
         ApmDll.Input.InputGamepadConfig cfg = new ApmDll.Input.InputGamepadConfig();
         cfg.UsingAnalogStick = true;
         cfg.AnalogThreshold = 30;
-        cfg.ButtonAssign.X = 1024;
-        cfg.ButtonAssign.Y = 64;
-        cfg.ButtonAssign.A = 16;
-        cfg.ButtonAssign.B = 32;
+        cfg.ButtonAssign.X = ApmDll.Input.ButtonAssignPush07;
+        cfg.ButtonAssign.Y = ApmDll.Input.ButtonAssignPush03;
+        cfg.ButtonAssign.A = ApmDll.Input.ButtonAssignPush01;
+        cfg.ButtonAssign.B = ApmDll.Input.ButtonAssignPush02;
         cfg.ButtonAssign.RB = 0;
         cfg.ButtonAssign.RT = 0;
         cfg.ButtonAssign.LB = 0;
@@ -177,7 +177,7 @@ public class Apm3Module : SingletonMonoBehaviour<Apm3Module> {
             var dt = closing_dtime - DateTime.Now;
             if ( dt.TotalMinutes >= 0 )
             {
-                if (dt.TotalMinutes < 30 )
+                if (dt.TotalMinutes < Apm3Const.CLOSING_TIME_MINUTES )
                 {
                     _closing_state = Apm3Const.eClosingState.Alert;
                 }
@@ -671,7 +671,7 @@ public class Apm3Module : SingletonMonoBehaviour<Apm3Module> {
     /// </summary>
     public bool IsChangeAdvertiseScene()
     {
-        return _advertise_timer > 120.0f;
+        return _advertise_timer > Apm3Const.GO_ADVERTISE_TIME;
     }
 
     #region ABAASG情報

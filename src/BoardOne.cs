@@ -385,7 +385,7 @@ public class BoardOne
                         owner.RefreshDropGroupPos(_dropGroup, hit_data);
                         //滑りがある
                         deproy_suberi_timer++;
-                        if(deproy_suberi_timer >= 20)
+                        if(deproy_suberi_timer >= Board.DEPROY_SUBERI_MAX)
                         {
                             //一定時間滑ったらもう配置
                             hit_state = Board.State.DeployEnd;
@@ -990,17 +990,17 @@ public class BoardOne
     { 
         // Points are vanish_num * 10 * combo_num, and with bonuses allowed a combo_num of 5 or
         // more doubles them. For example, 4 cells at combo_num 5 give 200, doubled to 400.
-        int see_num = vanish_num * 10 * combo_num;
+        int see_num = vanish_num * Board.SCORE_BASE_VALUE * combo_num;
 
         if(skip_bonus == false)
         {
             //ボーナス点の倍率の調整用
             var double_num = 0;
             
-            if (combo_num >= 5)
+            if (combo_num >= Board.COMBO_SCORE_BONUS_TRETHOLD)
             {
                 PuzzleBoard.DebugLog(side_index, $"５コンボボーナス v:{ vanish_num} c:{combo_num}");
-                double_num += 2;
+                double_num += Board.COMBO_SCORE_BONUS;
             }
             if (double_num > 0)
                 see_num *= double_num;
@@ -1012,9 +1012,9 @@ public class BoardOne
         if(is_dummy_mode)
             return see_num;
             
-        if (score_num > 9999999)
+        if (score_num > Board.MAX_SCORE)
         {
-            score_num = 9999999;
+            score_num = Board.MAX_SCORE;
         }
 
         ScenePuzzle.Instance.SetScore(side_index, score_num);
@@ -1027,8 +1027,8 @@ public class BoardOne
         // Adds a raw amount, caps the total at 9999999, and shows it unless in dummy mode.
         score_num += add_score;
 
-        if (score_num > 9999999)
-            score_num = 9999999;
+        if (score_num > Board.MAX_SCORE)
+            score_num = Board.MAX_SCORE;
 
         if(is_dummy_mode)
             return;

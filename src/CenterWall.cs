@@ -121,7 +121,7 @@ public class CenterWall : MonoBehaviour {
         if(this.call_side == INVALID_CALL_SIDE) {
             for(int i = 0; i < 2; i++) {
                 Vector2 pos = this.move_img[i].rectTransform.anchoredPosition;
-                pos.y += 20.0f * Time.deltaTime;
+                pos.y += Board.CENTER_WALL_MOVE_SPEED * Time.deltaTime;
                 if(pos.y > this.img_h) {
                     pos.y = -(this.img_h - (pos.y - this.img_h));
                 }

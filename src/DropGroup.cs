@@ -186,7 +186,7 @@ public class DropGroup : MonoBehaviour {
         // Applies the column chosen by MoveH: column 3 gives x = 86 + 240 = 326. next_h_index
         // returns to -1, meaning nothing is pending.
         if(this.next_h_index != -1) {
-            float pos_x = this.LeftPos.x + (this.next_h_index * 80);
+            float pos_x = this.LeftPos.x + (this.next_h_index * Board.CELL_SIZE);
             Vector3 pos = this.transform.localPosition;
             pos.x = pos_x;
             this.transform.localPosition = pos;
@@ -201,8 +201,8 @@ public class DropGroup : MonoBehaviour {
         // about every 0.096 s; holding down (speed 10) drains the countdown ten times faster.
         this.move_wait -= Time.deltaTime * this.speed;
         if(this.move_wait < 0.0f) {
-            move = -26.0f * FALL_SPEED_MUL_VALUE * DIFFICULTY_FALL_SPEED;
-            this.move_wait = 0.096f;
+            move = Board.MOVE_ADD_Y * FALL_SPEED_MUL_VALUE * DIFFICULTY_FALL_SPEED;
+            this.move_wait = Board.MOVE_WAIT_TIME;
         }
 
         this.transform.localPosition += new Vector3(0.0f , move , 0.0f);
@@ -237,7 +237,7 @@ public class DropGroup : MonoBehaviour {
     public void ResetPos() {
         // Restores the spawn column and the LeftPos height, clears the rotation, and re-enables
         // control and visibility.
-        float pos_x = this.LeftPos.x + (this.first_h_index * 80);
+        float pos_x = this.LeftPos.x + (this.first_h_index * Board.CELL_SIZE);
         Vector3 pos = this.LeftPos;
         pos.x = pos_x;
         this.transform.localPosition = pos;
@@ -264,7 +264,7 @@ public class DropGroup : MonoBehaviour {
             }
 
             next_h_index = h_index + dir;
-            this.add_x = 80 * dir;
+            this.add_x = Board.CELL_SIZE * dir;
             this.move_x_time = -0.2f;
         }
     }
@@ -408,7 +408,7 @@ public class DropGroup : MonoBehaviour {
 
         // Sets the wait before the first step to about ten times the normal 0.096 s interval,
         // divided by the multiplier: about 1.37 s at 0.7.
-        this.move_wait = 0.96000004f / FALL_SPEED_MUL_VALUE;
+        this.move_wait = Board.FIRST_MOVE_WAIT_TIME / FALL_SPEED_MUL_VALUE;
     }
 
     //-----------------

@@ -525,7 +525,7 @@ public class DropPieceMgr : SingletonMonoBehaviour<DropPieceMgr>
     /// </summary>
     public void TokotonArrivalLevelUp(int turn_num)
     {
-        switch (Mathf.FloorToInt(turn_num / 90) + 4)
+        switch (Mathf.FloorToInt(turn_num / Board.TOKOTON_COLOR_UP_TURN_NUM) + 4)
         {
             case 4: dbg_all_arrival_data.arrival_val_array = new int[] { 1, 1, 1, 0, 1, 0, 0 }; break;
             case 5: dbg_all_arrival_data.arrival_val_array = new int[] { 1, 1, 1, 1, 1, 0, 0 }; break;
@@ -676,7 +676,7 @@ public class DropPieceMgr : SingletonMonoBehaviour<DropPieceMgr>
         {
             Apm3Debug.AddLog(string.Format("範囲オーバー:{0}", chara_index));
         }
-        if (chara_index == 9)
+        if (chara_index == Board.COTTON_CHARA_IDX)
         {
             data = SingletonMonoBehaviour<StageMgr>.Instance.GetCottonColorArrivalData(side);
         }

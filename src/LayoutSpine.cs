@@ -292,7 +292,7 @@ public class LayoutSpine : MonoBehaviour {
 		else {
 			var track = _animeState.SetAnimation( 0, aname, false );
 			track.MixDuration = 0.2f;
-			if ( anime_data.loop_start_frame != -1 ) {
+			if ( anime_data.loop_start_frame != SpineDataMgr.SPINE_ANIME_LOOP_FRAME ) {
 				track.AnimationEnd = anime_data.loop_start_frame/SpineDataMgr.SPINE_FRAME;
 			}
 			_animeState.AddAnimation( 0, wait_anime, true, 0 );

@@ -125,7 +125,7 @@ public class LoadingText : DefaultUIBase
 		// _load_side_anime, so that array needs at least six sprites; time past the threshold is
 		// dropped on reset.
 		anime_frame_wait_time += Time.deltaTime;
-		if (anime_frame_wait_time > 0.06666667f)
+		if (anime_frame_wait_time > FRAME_TIME)
 		{
 			anime_frame_wait_time = 0f;
 			anime_frame_idx++;

@@ -298,7 +298,7 @@ public class SceneTokotonPuzzle : ScenePuzzle
 
 		// One colour level per 90 turns. At turn 270, level 3 fires a last arrival level-up and
 		// then sets color_level_num to -1, which blocks any more.
-		int color_lv = (int)Mathf.Floor(total_play_turn / 90);
+		int color_lv = (int)Mathf.Floor(total_play_turn / Board.TOKOTON_COLOR_UP_TURN_NUM);
 
 		if (color_level_num >= 0 && color_lv != color_level_num)
 		{
