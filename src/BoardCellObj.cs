@@ -131,7 +131,7 @@ public class BoardCellObj : MonoBehaviour {
     dobj.SetRemoveState();
   }
 
-	public void PlayAnime( State play_anime_state, int anime_wait_count, int fall_src_index, bool landing_effect ) {
+	public void PlayAnime( State play_anime_state, int anime_wait_count, int fall_pos_y, bool landing_effect ) {
     // The call is ignored when the cell is empty or its piece is still animating, so a new request
     // never interrupts one in progress. Disturb and None do nothing.
     if (null == drop_piece_obj) {
@@ -156,7 +156,7 @@ public class BoardCellObj : MonoBehaviour {
       break;
 
     case State.Fall:
-      drop_piece_obj.Fall(fall_src_index, landing_effect);
+      drop_piece_obj.Fall(fall_pos_y, landing_effect);
       break;
 
     case State.Disturb:

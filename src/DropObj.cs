@@ -429,16 +429,16 @@ public class DropObj : MonoBehaviour
         );
     }
     //落下してくる
-    public void Fall(int fall_src_index, bool landing_effect, System.Action onComp = null)
+    public void Fall(int fall_pos_y, bool landing_effect, System.Action onComp = null)
     {
-        // Jumps to anchored y = fall_src_index, then tweens local y to 0 over anime_time. Example:
+        // Jumps to anchored y = fall_pos_y, then tweens local y to 0 over anime_time. Example:
         // 300 starts 300 units higher and lands in 0.2 s.
         is_anime_play_flag = true;
 
         //位置を落下開始位置に持っていく
         {
             Vector3 pos = m_rectTransform.anchoredPosition;
-            pos.y = fall_src_index;
+            pos.y = fall_pos_y;
             m_rectTransform.anchoredPosition = pos;
         }
         var seq = DOTween.Sequence();
