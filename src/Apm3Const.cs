@@ -160,7 +160,7 @@ public class Apm3Const
 
 			uint.TryParse(str_id,out dmy);
 
-			return (uint)dmy;
+			return dmy;
 		}
 
 		/// <summary>

@@ -193,7 +193,7 @@ public class Apm3GameTestMode : MonoBehaviour
 		
 		// The cursor image and the buttons both sit under Panel/BtnGroup, so copying the anchored
 		// position puts the cursor on the button.
-		var pos = button_array[(int)select_menu_index].image.rectTransform.anchoredPosition;
+		var pos = button_array[select_menu_index].image.rectTransform.anchoredPosition;
 		cursor_img.rectTransform.anchoredPosition = pos;
 	}
 	

@@ -524,7 +524,7 @@ public class DramaController : MonoBehaviour
     /// </summary>
     public DramaWidetFukidasi CreateFukidasiCore(FukidasiType t, Side side, string name_idx, string mes, Transform parent)
     {
-        var go = (GameObject)Instantiate(FukidasiBaseObj, Vector3.zero, Quaternion.identity);
+        var go = Instantiate(FukidasiBaseObj, Vector3.zero, Quaternion.identity);
         go.transform.SetParent(parent, false);
         var fukidasi = go.GetComponent<DramaWidetFukidasi>();
         fukidasi.InitData(GetFukidasiSprite(t, side), name_idx, mes);
