@@ -178,8 +178,7 @@ public class PadData
 			return true;
 		}
 	
-		int idx = (int)btn;
-		if ( ArrowRepeatTime[btn_num] == RepeatTimeArray[repeat_index[idx]] ) { 
+		if ( ArrowRepeatTime[btn_num] == RepeatTimeArray[repeat_index[btn_num]] ) { 
 			return true;
 		}
 		return false;

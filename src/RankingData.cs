@@ -41,9 +41,7 @@ public class RankingData : MonoBehaviour {
 		int msec = int.Parse( time_span.ToString( "fff" ) );  //ミリ秒
 
 		int[] ret = new int[ 4 ];
-		// SCORE_BIT_SIZE is 24, so this multiplication converts days into hours.
-		int day_to_hours = day * SCORE_BIT_SIZE;
-		hour += day_to_hours;
+		hour += day * 24;
 		ret[ 0 ] = hour;
 		ret[ 1 ] = min;
 		ret[ 2 ] = sec;
@@ -170,7 +168,7 @@ public class RankingData : MonoBehaviour {
 		{
 			// Milliseconds sit in bits 24-55. The 32-bit mask allows up to 4294967295, so
 			// MAX_TIME_MILISECOND (3599999999) fits.
-			return (double)(( misc_val >> 24 ) & 4294967295);
+			return (double)(( misc_val >> SCORE_BIT_SIZE ) & 4294967295);
 		}
 
 		public static int GetMaxCombo( UInt64 misc_val )

@@ -150,13 +150,13 @@ public class SceneOnlinePuzzleVS : ScenePuzzle
         puzzle_cup_array[0].gameObject.SetActive(false);
         puzzle_cup_array[1].gameObject.SetActive(false);
         // The host passes (0, -1) and the client (-1, 0) to the online board setting.
-        int w = 0;
-        int g = -1;
+        int left_user = 0;
+        int right_user = -1;
         if(!is_host) {
-            w = -1;
-            g = 0;
+            left_user = -1;
+            right_user = 0;
         }
-        _online_pboard.SetOnlineVSSetting(w, g);
+        _online_pboard.SetOnlineVSSetting(left_user, right_user);
 
         StageMgr.Instance.SetPlayMode(StageMgr.ePlayMode.Versus);
         _cpu_onnx_data_obj = null;

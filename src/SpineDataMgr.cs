@@ -130,8 +130,8 @@ public class SpineDataMgr : SingletonMonoBehaviour<SpineDataMgr> {
     public void LoadAllSpineChara() {
         // No ids are skipped here, because GetCharaIDList is called without a skip list, so every
         // character in the data is queued; for example, id 12 queues chara_12.
-        var skip_ids = SingletonMonoBehaviour<SpineDataMgr>.Instance.GetCharaIDList();
-        foreach( int id in skip_ids) {
+        var chara_ids = SingletonMonoBehaviour<SpineDataMgr>.Instance.GetCharaIDList();
+        foreach( int id in chara_ids) {
 
             string spine_name = string.Format( "chara_{0}",id) ;
 
