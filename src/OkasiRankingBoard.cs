@@ -88,7 +88,7 @@ public class OkasiRankingBoard : MonoBehaviour {
 		RankingModule.eCategory disp_mode
 	) {
 		_disp_rank_list = data_list;
-		int myrank = -1;
+		int myrank = OUT_OF_RANK_INDEX;
 
 		//自分のデータ位置を調べる(基準0)
 		for (int i = 0; i < _disp_rank_list.Count; i++)
@@ -101,7 +101,7 @@ public class OkasiRankingBoard : MonoBehaviour {
 		}
 
 		//マイランカーを見つけたとき
-		if(myrank != -1)
+		if(myrank != OUT_OF_RANK_INDEX)
 		{
 			//見つけた位置を返す
 			return myrank;
@@ -109,7 +109,7 @@ public class OkasiRankingBoard : MonoBehaviour {
 		//見つからなかった場合
 		else
 		{
-			return -1;
+			return OUT_OF_RANK_INDEX;
 		}
 	}
 

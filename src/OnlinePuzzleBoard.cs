@@ -445,13 +445,13 @@ public class OnlinePuzzleBoard : PuzzleBoard
 
             // Once the states are written, AllCellObjAction and RefreshHitCol are both called with
             // 2, and each cell object is refreshed from its new state.
-            AllCellObjAction(2, (BoardCellObj bco, int cell_index) => 
+            AllCellObjAction(Board.AllArea, (BoardCellObj bco, int cell_index) => 
             {
                 CellStateData cell_data = GetCellState(cell_index);
                 GetCellObj(cell_index).SetDropObjStatePia(cell_data);
             });
 
-            RefreshHitCol(2);
+            RefreshHitCol(Board.AllArea);
         }
         else
         {

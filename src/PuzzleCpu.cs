@@ -1226,7 +1226,7 @@ public class PuzzleCpu : Agent
 
         DymmyPuzzleBoard.EnableAllSpace = false;
 
-        for (int y_line = 0; y_line < 6; y_line++)
+        for (int y_line = 0; y_line < Y_LINE_MAX; y_line++)
         {
             for (int rot_val = 0; rot_val < 4; rot_val++)
             {
@@ -1593,7 +1593,7 @@ public class PuzzleCpu : Agent
             case 7:
                 think_data = TestBoardAllRun(cpu_level, my_board, 0, false);
                 break;
-            case 99:
+            case SKIP_COMPAIR_BOARD_ASSESMENT_LEVEL:
                 think_data = TestBoardAllRun(7, my_board, 0, true);
                 break;
             default:
@@ -1615,7 +1615,7 @@ public class PuzzleCpu : Agent
     {
         DummyBoardAssessment ans = new DummyBoardAssessment();
         //ここで左から積むよ
-        ans.y_line = _cpu_work.lv1_count % 6;
+        ans.y_line = _cpu_work.lv1_count % Y_LINE_MAX;
         ans.rot_val = 0;
 
         _cpu_work.lv1_count++;

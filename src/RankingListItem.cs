@@ -76,8 +76,8 @@ public class RankingListItem : MonoBehaviour
 			text_data[i] = transform.Find(t_idx.ToString() + "Text").gameObject.GetComponent<Text>();
 		}
 		// Index 1 is the Name field, which is switched to the built-in Arial font in normal style.
-		text_data[1].font = Resources.GetBuiltinResource(typeof(Font), "Arial.ttf") as Font;
-		text_data[1].fontStyle = FontStyle.Normal;
+		text_data[(int)TextIdx.Name].font = Resources.GetBuiltinResource(typeof(Font), "Arial.ttf") as Font;
+		text_data[(int)TextIdx.Name].fontStyle = FontStyle.Normal;
 	}
 
 	// ベース表示・非表示

@@ -275,7 +275,7 @@ public class SceneCharaSelect : SceneBase {
             use_block_ui[i] = m_Base.GetObjectByName($"p{i + 1}_block_group").gameObject.AddComponent<UseBlockUI>();
             RectTransform rec_tra = use_block_ui[i].transform as RectTransform;
             rec_tra.anchoredPosition = new Vector2(i == 0 ? 30 : 30 + 430, -474);
-            rec_tra.localScale = new Vector3(0.35f, 0.35f, 1.0f);
+            rec_tra.localScale = new Vector3(UseBlockUI.ICON_SCALE, UseBlockUI.ICON_SCALE, 1.0f);
             use_block_ui[i].Init(i, 1, new Image[]{
                 m_Base.GetObjectByLabel($"use_block_p{i + 1}_0").image,
                 m_Base.GetObjectByLabel($"use_block_p{i + 1}_1").image,
@@ -421,7 +421,7 @@ public class SceneCharaSelect : SceneBase {
             obj_name = string.Format("{0}_chara_{1}", spobj.name, chara_idx + 1);
         }
         SingletonMonoBehaviour<OffScreenSpineMgr>.Instance.GetRoomObj(player_idx).SetVislble(obj_name, v);
-        if (const_chara_id_list[chara_idx] == 9) {
+        if (const_chara_id_list[chara_idx] == Board.COTTON_CHARA_IDX) {
             // チョトットのフルーフォルムを表示
             SingletonMonoBehaviour<OffScreenSpineMgr>.Instance.GetRoomObj(player_idx).SetVislble(string.Format("spine_chara_10_R{0}_chara_10", player_idx), v);
         }

@@ -41,7 +41,7 @@ public class SceneHowto : SceneBase
 		m_Base = LayoutReproduction.Create(Vector2.zero, "layout_playing", CanvasMgr.eDispSort.UI, null);
 
 
-		page_obj = new GameObject[2];
+		page_obj = new GameObject[max_page];
 		page_obj[0] = m_Base.GetObjectByName("page_1").gameObject;
 		page_obj[1] = m_Base.GetObjectByName("page_2").gameObject;
 

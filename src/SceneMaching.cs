@@ -98,7 +98,7 @@ public class SceneMaching : SceneBase
         // 送信データの初期化
         my_data.select_chara =(byte) Random.Range(1, 9); // ランダムキャラ
         my_data.data_kind = 1;              // キャラセレとしての送信
-        my_data.need_state = (byte)0;       // 全体状況 未決定
+        my_data.need_state = (byte)eNeedState.None;       // 全体状況 未決定
         // Each side makes its own seed; both are passed to SetMTSeed with the host's seed first.
         my_data.random_seed = (System.UInt32)UnixTime.Now(); // 使用するランダムシード、こっちから指定して相手と共有する
 

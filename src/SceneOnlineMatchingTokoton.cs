@@ -106,7 +106,7 @@ public class SceneOnlineMatchingTokoton : SceneTokotonPuzzle
         // あらためて、じぶんキャラの通信データを作る
         my_data.select_chara = (byte)SingletonMonoBehaviour<StageMgr>.Instance.OnlineVSUseChara;  // 自分選んでるキャラでOK
         my_data.data_kind = 1;              // キャラセレとしての送信
-        my_data.need_state = (byte)0;       // 全体状況 未決定
+        my_data.need_state = (byte)eNeedState.None;       // 全体状況 未決定
         my_data.SetPlayerName(SingletonMonoBehaviour<Apm3Module>.Instance.GetUserName(),ApmDll.Auth.GetLocationName());
         my_data.SetConsecutiveWin(SingletonMonoBehaviour<OnlineVSModule>.Instance.ConsecutiveWin);
         my_data.SetCottonArrivalColorFlag(SingletonMonoBehaviour<StageMgr>.Instance.GetCottonColorArrivalData(2));

@@ -376,7 +376,7 @@ public class SceneOption : SceneBase
 					UpdateSaveData();
 
 					//	試験SE
-					if(select_slider_idx == 1)
+					if(select_slider_idx == (int)eMenuUI.Slider_SE)
 					{
 						// Only the SE and voice rows play a sample; the BGM row has none.
 						SingletonMonoBehaviour<SoundMgr>.Instance.PlaySE(
@@ -386,7 +386,7 @@ public class SceneOption : SceneBase
 						);
 					}
 					//	試験VOICE
-					if(select_slider_idx == 2)
+					if(select_slider_idx == (int)eMenuUI.Slider_VOICE)
 					{
 						// Random.Range with int arguments excludes the upper bound, so the voice
 						// number is 1 to 9.
@@ -413,7 +413,7 @@ public class SceneOption : SceneBase
 					UpdateSaveData();
 
 					//	試験SE
-					if(select_slider_idx == 1)
+					if(select_slider_idx == (int)eMenuUI.Slider_SE)
 					{
 						SingletonMonoBehaviour<SoundMgr>.Instance.PlaySE(
 							"se_all",
@@ -422,7 +422,7 @@ public class SceneOption : SceneBase
 						);
 					}
 					//	試験VOICE
-					if(select_slider_idx == 2)
+					if(select_slider_idx == (int)eMenuUI.Slider_VOICE)
 					{
 						SingletonMonoBehaviour<SoundMgr>.Instance.PlayVoice(
 							0,
@@ -448,7 +448,7 @@ public class SceneOption : SceneBase
 					now_lang--;
 					// Reaching value 0 wraps to TW, making the left key cycle through the
 					// languages.
-					if((int)now_lang == 0)
+					if(now_lang == SaveDataMgr.eLangage.None)
 					{
 						now_lang = SaveDataMgr.eLangage.TW;
 					}

@@ -751,7 +751,7 @@ public class SceneTitle : SceneBase
 
                 // Fades out the BGM for positions other than 3 and 4, even when BeginPlay returned
                 // false.
-                if( cursor_pos != 3 && cursor_pos != 4 )
+                if( cursor_pos != (int)eBtn.Option && cursor_pos != (int)eBtn.Asobikata )
                 {
                     SoundMgr.Instance.StopBGM( 1f, true );
                 }

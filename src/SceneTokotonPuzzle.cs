@@ -274,7 +274,7 @@ public class SceneTokotonPuzzle : ScenePuzzle
 		// Turns are counted from the first player turn. While all_turn_num is below 4 the result
 		// is negative, but C# integer division truncates toward zero, so the levels below still
 		// start at 0.
-		int total_play_turn = reserve_data.all_turn_num - 4;//ゲーム開始時に4が呼ばれる。
+		int total_play_turn = reserve_data.all_turn_num - Board.FIRST_SET_DROP_GROUP_TURN_NUM;//ゲーム開始時に4が呼ばれる。
 
 		//最低単位0.2f中単位10ターン
 		const float C_MODIFY_NUM = 0.2f;
@@ -289,9 +289,9 @@ public class SceneTokotonPuzzle : ScenePuzzle
 			speed_level_num = speed_lv;
 			DropGroup.FALL_SPEED_MUL_VALUE += C_MODIFY_NUM*difficurity_speed_val;
 
-			if (DropGroup.FALL_SPEED_MUL_VALUE > 3.0f)
+			if (DropGroup.FALL_SPEED_MUL_VALUE > Board.TOKOTON_SPEED_MAX)
 			{
-				DropGroup.FALL_SPEED_MUL_VALUE = 3.0f;
+				DropGroup.FALL_SPEED_MUL_VALUE = Board.TOKOTON_SPEED_MAX;
 			}
 			PuzzleBoard.DebugLog(0, "スピードアップ" + speed_level_num+" : "+C_MODIFY_NUM*difficurity_speed_val);
 		}
@@ -364,7 +364,7 @@ public class SceneTokotonPuzzle : ScenePuzzle
 
 		// The clear triggers only between piece cycles while playing. OnClearTokoton sets the step
 		// to GameOver at once, so the clear and the ranking send do not repeat on later frames.
-		if (_save_score >= 9999999 && _my_board.CycleState == BoardOne.CState.Next && game_step == eStep.Play)
+		if (_save_score >= Board.MAX_SCORE && _my_board.CycleState == BoardOne.CState.Next && game_step == eStep.Play)
 		{
 			SendRankingScore();
 			StartCoroutine(OnClearTokoton());

@@ -311,7 +311,7 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
 
     public bool IsSelectCotton( Side player_idx )
     {
-        return selectCharIndex[ (int)player_idx ] == 9 ;
+        return selectCharIndex[ (int)player_idx ] == Board.COTTON_CHARA_IDX ;
     }
 
     void Set2PChara( int chara_id  ){
@@ -339,7 +339,7 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
     public int getSelectSkinID( Side s )
     {
         //ゲストキャラだけはBGに依存せず、スキン２で決め打ち。
-        if( PlayMode == ePlayMode.Normal && GetSelectCharaIndex( s ) == 9 )
+        if( PlayMode == ePlayMode.Normal && GetSelectCharaIndex( s ) == Board.COTTON_CHARA_IDX )
         {
             return 1 ;
         }
@@ -358,7 +358,7 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
     /// 本来必要なキャラ以外に追加でロードする奴。キャラ指定用
     /// </summary>
     public int GetLoadExtraChara( Side s ){
-        if ( GetSelectCharaIndex( s ) == 9 ) return 10 ;
+        if ( GetSelectCharaIndex( s ) == Board.COTTON_CHARA_IDX ) return 10 ;
 
         return -1 ;
     }
@@ -419,7 +419,7 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
     {
         for( int loop = 0; loop < 7; loop ++ )
         {
-            cotton_color_arrival_data.data_list[ 2 ].arrival_val_array[ loop ] = cotton_color_arrival_data.data_list[ 0 ].arrival_val_array[ loop ] ;
+            cotton_color_arrival_data.data_list[ MY_COTTON_ARRIVAL_COLOR_INDEX ].arrival_val_array[ loop ] = cotton_color_arrival_data.data_list[ 0 ].arrival_val_array[ loop ] ;
         }
     }
 
@@ -427,7 +427,7 @@ public class StageMgr : SingletonMonoBehaviour<StageMgr>
     {
          for( int loop = 0; loop < 7; loop ++ )
         {
-            cotton_color_arrival_data.data_list[ 0 ].arrival_val_array[ loop ] = cotton_color_arrival_data.data_list[ 2 ].arrival_val_array[ loop ] ;
+            cotton_color_arrival_data.data_list[ 0 ].arrival_val_array[ loop ] = cotton_color_arrival_data.data_list[ MY_COTTON_ARRIVAL_COLOR_INDEX ].arrival_val_array[ loop ] ;
         }
     }
 

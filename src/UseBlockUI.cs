@@ -33,12 +33,12 @@ public class UseBlockUI : MonoBehaviour
 		string str = "";
 		// Character 9 uses prefixed sprite names, and when fewer than seven of its arrival entries
 		// are non-zero each shown icon uses block_random instead.
-		if (chara_id == 9)
+		if (chara_id == Board.COTTON_CHARA_IDX)
 		{
 			str = "co_";
 		}
 		GameDataXcelObj.BlockArrivalData arrivalData = SingletonMonoBehaviour<DropPieceMgr>.Instance.GetArrivalData(chara_id, _side);
-		if (chara_id == 9)
+		if (chara_id == Board.COTTON_CHARA_IDX)
 		{
 			int num = 0;
 			for (int i = 0; i < arrivalData.arrival_val_array.Length; i++)
@@ -82,10 +82,10 @@ public class UseBlockUI : MonoBehaviour
 		RectTransform rectTransform = base.transform as RectTransform;
 		// Centres the row with 80 units per icon times ICON_SCALE: four icons give 200 - 320 *
 		// 0.35 / 2 = 144, or 245 on side 1.
-		float num3 = 200f - (float)(80 * num2) * 0.35f / 2f;
+		float num3 = 200f - (float)(80 * num2) * ICON_SCALE / 2f;
 		if (_side == 1)
 		{
-			num3 = 301f - (float)(80 * num2) * 0.35f / 2f;
+			num3 = 301f - (float)(80 * num2) * ICON_SCALE / 2f;
 		}
 		rectTransform.anchoredPosition = new Vector2(num3, rectTransform.anchoredPosition.y);
 	}
