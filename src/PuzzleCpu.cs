@@ -683,8 +683,7 @@ public class PuzzleCpu : Agent
     /// <param name="a"></param>
     void SendReward(float a)
     {
-        var nb = (float)a * mul_reward_val;
-        AddReward(nb);
+        AddReward(a * mul_reward_val);
     }
 
 
@@ -795,7 +794,7 @@ public class PuzzleCpu : Agent
         }
         // Three ranges of seven follow the enum order: state 0 gives 1 to 7, state 1 gives 8 to 14
         // and state 2 gives 15 to 21. Example: state 1, color 2 gives 10.
-        return (block * 7 + (int)color + 1);//0を空に使う
+        return (block * 7 + color + 1);//0を空に使う
     }
 
     /// <summary>
@@ -1640,7 +1639,7 @@ public class PuzzleCpu : Agent
     {
         DummyBoardAssessment ans = new DummyBoardAssessment();
 
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Y_LINE_MAX; i++)
         {
             _cpu_work.lv2_line = i;
 

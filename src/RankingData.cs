@@ -253,7 +253,7 @@ public class RankingData : MonoBehaviour {
 		ulong combo_val = (ulong)(max_combo);
 		combo_val <<= 56;
 
-		return (ulong)score | t_val | (ulong)combo_val;
+		return (ulong)score | t_val | combo_val;
 	}
 
 	public MiscDetail ParseMisc( UInt64 misc_val )

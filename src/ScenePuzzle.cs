@@ -1241,7 +1241,7 @@ public class ScenePuzzle : SceneBase
 		this._continue_black.DOFade(0f, 0.5f);
 		SetContinueCharaAnime(side_idx, "game_8");
 		SingletonMonoBehaviour<SoundMgr>.Instance.PlayVoice(
-			(int)side_idx,
+			side_idx,
 			SoundMgr.eVoice.Rensa_8,
 			StageMgr.GetSelectCharaIndex((StageMgr.Side)(side_idx))
 		);
@@ -1787,21 +1787,21 @@ public class ScenePuzzle : SceneBase
 		// pos is a side index, 0 or 1, matching Chara1 and Chara2. A null or empty loop_name falls
 		// back to the current animation, so the action plays once and returns to whatever was
 		// looping. The extra character mirrors the call.
-		if(this.spine_data[(int)pos] == null)
+		if(this.spine_data[pos] == null)
 		{
 			return;
 		}
 
 		if (String.IsNullOrEmpty(loop_name) &&
-			!String.IsNullOrEmpty(this.spine_data[(int)pos].NowAnimeName))
+			!String.IsNullOrEmpty(this.spine_data[pos].NowAnimeName))
 		{
-			loop_name = this.spine_data[(int)pos].NowAnimeName;
+			loop_name = this.spine_data[pos].NowAnimeName;
 		}
 
-		this.spine_data[(int)pos].SetGameEffectAnime(act_name, loop_name);
-		if(this.spine_data[(int)eSpain.ExtraChara1 + (int)pos] != null)
+		this.spine_data[pos].SetGameEffectAnime(act_name, loop_name);
+		if(this.spine_data[(int)eSpain.ExtraChara1 + pos] != null)
 		{
-			this.spine_data[(int)eSpain.ExtraChara1 + (int)pos].SetGameEffectAnime(act_name, loop_name);
+			this.spine_data[(int)eSpain.ExtraChara1 + pos].SetGameEffectAnime(act_name, loop_name);
 		}
 	}
 
@@ -1810,10 +1810,10 @@ public class ScenePuzzle : SceneBase
 	/// </summary>
 	protected void SetContinueCharaAnime(int pos, string act_name)
 	{
-		this.spine_data[(int)pos].OneShowtAnimation(act_name);
-		if(this.spine_data[(int)eSpain.ExtraChara1 + (int)pos] != null)
+		this.spine_data[pos].OneShowtAnimation(act_name);
+		if(this.spine_data[(int)eSpain.ExtraChara1 + pos] != null)
 		{
-			this.spine_data[(int)eSpain.ExtraChara1 + (int)pos].OneShowtAnimation(act_name);
+			this.spine_data[(int)eSpain.ExtraChara1 + pos].OneShowtAnimation(act_name);
 		}
 	}
 

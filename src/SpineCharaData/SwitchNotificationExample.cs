@@ -255,14 +255,14 @@ namespace DramaCommandSpine {
                 anime_loop = false;
 
                 if(cmd_data.Length > 3 ) {
-                    anime_loop = ( ((string)cmd_data[3]=="0") ?0:1 ) == 1;
+                    anime_loop = ( (cmd_data[3]=="0") ?0:1 ) == 1;
                 } else {
                     Debug.Log("<color=red>ここまでは必須パラメータですが記入漏れ</color>Spine::Anime");
                 }
                 if(cmd_data.Length >= 7){
                     this.end_anime = cmd_data[4];
-                    this.end_anime_loop = ( ((string)cmd_data[5]=="0") ?0:1 ) == 1;
-                    this.skip_finish = ( ((string)cmd_data[6]=="0") ?0:1 ) == 1;
+                    this.end_anime_loop = ( (cmd_data[5]=="0") ?0:1 ) == 1;
+                    this.skip_finish = ( (cmd_data[6]=="0") ?0:1 ) == 1;
                 }
             }
         /// <summary>
