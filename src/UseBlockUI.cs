@@ -28,29 +28,29 @@ public class UseBlockUI : MonoBehaviour
 
 	private void InitBlockSprite(int chara_id, Image[] block_img_array)
 	{
-		bool flag = false;
-		string[] array = new string[7] { "game_block_candy", "game_block_cookie", "game_block_jelly", "game_block_macron", "game_block_rollcake", "game_block_kanure", "game_block_marsh" };
-		string str = "";
+		bool is_random_sprite = false;
+		string[] block_sprite_names = new string[7] { "game_block_candy", "game_block_cookie", "game_block_jelly", "game_block_macron", "game_block_rollcake", "game_block_kanure", "game_block_marsh" };
+		string sprite_prefix = "";
 		// Character 9 uses prefixed sprite names, and when fewer than seven of its arrival entries
 		// are non-zero each shown icon uses block_random instead.
 		if (chara_id == Board.COTTON_CHARA_IDX)
 		{
-			str = "co_";
+			sprite_prefix = "co_";
 		}
-		GameDataXcelObj.BlockArrivalData arrivalData = SingletonMonoBehaviour<DropPieceMgr>.Instance.GetArrivalData(chara_id, _side);
+		GameDataXcelObj.BlockArrivalData arrival_data = SingletonMonoBehaviour<DropPieceMgr>.Instance.GetArrivalData(chara_id, _side);
 		if (chara_id == Board.COTTON_CHARA_IDX)
 		{
-			int num = 0;
-			for (int i = 0; i < arrivalData.arrival_val_array.Length; i++)
+			int arrival_color_num = 0;
+			for (int i = 0; i < arrival_data.arrival_val_array.Length; i++)
 			{
-				if (arrivalData.arrival_val_array[i] != 0)
+				if (arrival_data.arrival_val_array[i] != 0)
 				{
-					num++;
+					arrival_color_num++;
 				}
 			}
-			if (num < 7)
+			if (arrival_color_num < 7)
 			{
-				flag = true;
+				is_random_sprite = true;
 			}
 		}
 		// Icon k matches arrival entry k and name k, so the image array needs an entry for each
@@ -60,33 +60,33 @@ public class UseBlockUI : MonoBehaviour
 			block_img_array[j].enabled = false;
 			block_img_array[j].rectTransform.anchoredPosition = Vector2.zero;
 		}
-		int num2 = 0;
-		for (int k = 0; k < arrivalData.arrival_val_array.Length; k++)
+		int disp_num = 0;
+		for (int k = 0; k < arrival_data.arrival_val_array.Length; k++)
 		{
-			if (arrivalData.arrival_val_array[k] > 0)
+			if (arrival_data.arrival_val_array[k] > 0)
 			{
 				block_img_array[k].enabled = true;
-				if (flag)
+				if (is_random_sprite)
 				{
 					block_img_array[k].sprite = SingletonMonoBehaviour<SpriteBankMgr>.Instance.GetSprite("block_random");
 				}
 				else
 				{
-					block_img_array[k].sprite = SingletonMonoBehaviour<SpriteBankMgr>.Instance.GetSprite(str + array[k]);
+					block_img_array[k].sprite = SingletonMonoBehaviour<SpriteBankMgr>.Instance.GetSprite(sprite_prefix + block_sprite_names[k]);
 				}
 				// Shown icons sit 80 units apart with no gaps for hidden types.
-				block_img_array[k].rectTransform.anchoredPosition = new Vector2(num2 * 80, 0f);
-				num2++;
+				block_img_array[k].rectTransform.anchoredPosition = new Vector2(disp_num * 80, 0f);
+				disp_num++;
 			}
 		}
 		RectTransform rectTransform = base.transform as RectTransform;
 		// Centres the row with 80 units per icon times ICON_SCALE: four icons give 200 - 320 *
 		// 0.35 / 2 = 144, or 245 on side 1.
-		float num3 = 200f - (float)(80 * num2) * ICON_SCALE / 2f;
+		float pos_x = 200f - (float)(80 * disp_num) * ICON_SCALE / 2f;
 		if (_side == 1)
 		{
-			num3 = 301f - (float)(80 * num2) * ICON_SCALE / 2f;
+			pos_x = 301f - (float)(80 * disp_num) * ICON_SCALE / 2f;
 		}
-		rectTransform.anchoredPosition = new Vector2(num3, rectTransform.anchoredPosition.y);
+		rectTransform.anchoredPosition = new Vector2(pos_x, rectTransform.anchoredPosition.y);
 	}
 }
