@@ -204,7 +204,7 @@ public class SceneTokotonPuzzle : ScenePuzzle
 
 		for (int i = 0; i < time_img.Length; i++)
 		{
-			time_img[i].transform.localScale = new Vector3(BG_CHANGE_TIME,BG_CHANGE_TIME,1);
+			time_img[i].transform.localScale = new Vector3(0.8f,0.8f,1);
 			// Every digit group starts at zero in the shared tint.
 			time_img[i].SetColor(dcolor); time_img[i].SetNum(0, string.Format("{0:00}", 0));
 			time_img[i].rectTransform.anchoredPosition = pos_ary[i];
@@ -214,11 +214,11 @@ public class SceneTokotonPuzzle : ScenePuzzle
 
 		// Places and tints the two separator images between the digit groups.
 		layout_bg.GetObjectByLabel("num_1_ten_1").SetColor(dcolor);
-		layout_bg.GetObjectByLabel("num_1_ten_1").image.rectTransform.localScale = new Vector3(BG_CHANGE_TIME,BG_CHANGE_TIME,1);
+		layout_bg.GetObjectByLabel("num_1_ten_1").image.rectTransform.localScale = new Vector3(0.8f,0.8f,1);
 		layout_bg.GetObjectByLabel("num_1_ten_1").image.rectTransform.anchoredPosition = new Vector2(67,-37);
 
 		layout_bg.GetObjectByName("num_1_ten_2").SetColor(dcolor);
-		layout_bg.GetObjectByName("num_1_ten_2").image.rectTransform.localScale = new Vector3(BG_CHANGE_TIME,BG_CHANGE_TIME,1);
+		layout_bg.GetObjectByName("num_1_ten_2").image.rectTransform.localScale = new Vector3(0.8f,0.8f,1);
 		layout_bg.GetObjectByName("num_1_ten_2").image.rectTransform.anchoredPosition = new Vector2(-50,-39);
 	}
 
@@ -230,7 +230,7 @@ public class SceneTokotonPuzzle : ScenePuzzle
 	{
 		Color dcolor = Color.magenta;
 		ColorUtility.TryParseHtmlString("#5f6c8a", out dcolor);
-		num_obj.transform.localScale = new Vector3(BG_CHANGE_TIME,BG_CHANGE_TIME,1);
+		num_obj.transform.localScale = new Vector3(0.8f,0.8f,1);
 		num_obj.SetColor(dcolor); num_obj.SetNum(0);
 		num_obj.rectTransform.anchoredPosition = new Vector2(149,-37);
 
