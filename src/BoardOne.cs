@@ -711,9 +711,9 @@ public class BoardOne
         // then snaps to 0.92 scale and is refilled with no further preview.
         _dropGroup.SetVisible(false);
 
-        _nextDropGroup.transform.DOScale(0.5f, 0.2f);
-        yield return new WaitForSeconds(0.2f);
-        _nextDropGroup.transform.localScale = new Vector3(0.92f, 0.92f, 1);
+        _nextDropGroup.transform.DOScale(Board.NEXT_DROP_SCALE, Board.NEXT_DROP_SCALE_TIME);
+        yield return new WaitForSeconds(Board.NEXT_DROP_SCALE_TIME);
+        _nextDropGroup.transform.localScale = new Vector3(Board.NEXT_DROP_SCALE_1_START, Board.NEXT_DROP_SCALE_1_START, 1);
         
         //ドロップpieceにパラメータを適用
         SingletonMonoBehaviour<DropPieceMgr>.Instance.SetDropGroup(side_index, _nextDropGroup, null, enable_color_flag, enable_block_flag);
@@ -722,14 +722,14 @@ public class BoardOne
         // A one-frame wait comes before the grow and fade tweens start.
         yield return null;
         
-        _nextDropGroup.transform.DOScale(1f, 0.3f);
+        _nextDropGroup.transform.DOScale(1f, Board.NEXT_DROP_SCALE_1_TIME);
         // The loops expect at least four entries in drop_obj_list. Each image is shown only if it
         // has a sprite, then fades out while growing to 1.5 times its size over 0.3 s.
         for (int i = 0; i < 4; ++i)
         {
             _dropGroup.drop_obj_list[i].AnimeImage.enabled = _dropGroup.drop_obj_list[i].AnimeImage.sprite != null;
-            _dropGroup.drop_obj_list[i].AnimeImage.DOFade(0, 0.3f);
-            _dropGroup.drop_obj_list[i].AnimeImage.transform.DOScale(1.5f, 0.3f);
+            _dropGroup.drop_obj_list[i].AnimeImage.DOFade(0, Board.NEXT_DROP_WHITE_FADE_OUT_TIME);
+            _dropGroup.drop_obj_list[i].AnimeImage.transform.DOScale(Board.NEXT_DROP_WHITE_SCALE_END, Board.NEXT_DROP_WHITE_FADE_OUT_TIME);
         }
 
         PlaySE("Ui_Block_Set");

@@ -243,14 +243,14 @@ public class FadeSwitchin : DefaultUIBase
 		fade_seq = DOTween.Sequence();
 		// Timeline: pink grows 0–0.4 s, loading images fade in 0.1–0.3 s, white grows 0.1–0.5 s,
 		// black 0.2–0.6 s, so FadeOutEnd arrives after 0.6 s.
-		fade_seq.Append(this._switchin_images[0].transform.DOScale( 7f, 0.40f ).SetEase(Ease.InSine));
+		fade_seq.Append(this._switchin_images[0].transform.DOScale( Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADE_TIME_0 ).SetEase(Ease.InSine));
 			
-		fade_seq.Insert(0.1f, this._loading_text_img.DOFade(1.0f, 0.2f).SetEase(Ease.InSine));
-		fade_seq.Insert(0.1f, this._load_side_anime_img.DOFade(1.0f, 0.2f).SetEase(Ease.InSine));
-		fade_seq.Insert(0.1f, this._switchin_images[1].transform.DOScale( 7f, 0.40f ).SetEase(Ease.InSine));
+		fade_seq.Insert(Board.SWITCHIN_TEXT_ANIME_START_TIME, this._loading_text_img.DOFade(1.0f, Board.SWITCHIN_TEXT_FADE_TIME).SetEase(Ease.InSine));
+		fade_seq.Insert(Board.SWITCHIN_TEXT_ANIME_START_TIME, this._load_side_anime_img.DOFade(1.0f, Board.SWITCHIN_TEXT_FADE_TIME).SetEase(Ease.InSine));
+		fade_seq.Insert(Board.SWITCHIN_ANIME_START_TIME_1, this._switchin_images[1].transform.DOScale( Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADE_TIME_1 ).SetEase(Ease.InSine));
 
 
-		fade_seq.Insert(0.2f, this._switchin_images[2].transform.DOScale( 7f, 0.40f ).SetEase(Ease.InSine));
+		fade_seq.Insert(Board.SWITCHIN_ANIME_START_TIME_2, this._switchin_images[2].transform.DOScale( Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADE_TIME_2 ).SetEase(Ease.InSine));
 		
 
 		fade_seq.OnComplete( () => {
@@ -283,7 +283,7 @@ public class FadeSwitchin : DefaultUIBase
 		for(int i = 0; i < 3 ; i++)
 		{
 			// Images start at full size, so the shrink is visible even if no fade-out ran before.
-			_switchin_images[i].transform.localScale = new Vector3( 7f, 7f, 7f );
+			_switchin_images[i].transform.localScale = new Vector3( Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADEIN_SCALE );
 		}
 
 		

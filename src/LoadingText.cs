@@ -163,11 +163,11 @@ public class LoadingText : DefaultUIBase
 		fade_seq = DOTween.Sequence();
 		// Wipes grow to scale 7 starting at 0, 0.1 and 0.2 s, each over 0.4 s, so the cover ends
 		// at 0.6 s; the text fades in from 0.1 to 0.3 s.
-		fade_seq.Append(_switchin_images[0].transform.DOScale(7f, 0.4f).SetEase(Ease.Linear));
-		fade_seq.Insert(0.1f, _loading_text_img.DOFade(1f, 0.2f).SetEase(Ease.Linear));
-		fade_seq.Insert(0.1f, _load_side_anime_img.DOFade(1f, 0.2f).SetEase(Ease.Linear));
-		fade_seq.Insert(0.1f, _switchin_images[1].transform.DOScale(7f, 0.4f).SetEase(Ease.Linear));
-		fade_seq.Insert(0.2f, _switchin_images[2].transform.DOScale(7f, 0.4f).SetEase(Ease.Linear));
+		fade_seq.Append(_switchin_images[0].transform.DOScale(Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADE_TIME_0).SetEase(Ease.Linear));
+		fade_seq.Insert(Board.SWITCHIN_TEXT_ANIME_START_TIME, _loading_text_img.DOFade(1f, Board.SWITCHIN_TEXT_FADE_TIME).SetEase(Ease.Linear));
+		fade_seq.Insert(Board.SWITCHIN_TEXT_ANIME_START_TIME, _load_side_anime_img.DOFade(1f, Board.SWITCHIN_TEXT_FADE_TIME).SetEase(Ease.Linear));
+		fade_seq.Insert(Board.SWITCHIN_ANIME_START_TIME_1, _switchin_images[1].transform.DOScale(Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADE_TIME_1).SetEase(Ease.Linear));
+		fade_seq.Insert(Board.SWITCHIN_ANIME_START_TIME_2, _switchin_images[2].transform.DOScale(Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADE_TIME_2).SetEase(Ease.Linear));
 		fade_seq.OnComplete(delegate
 		{
 			state = eState.FadeOutEnd;
@@ -186,7 +186,7 @@ public class LoadingText : DefaultUIBase
 		_switchin_cgroup.transform.localScale = new Vector3(-1f, -1f, 1f);
 		for (int i = 0; i < 3; i++)
 		{
-			_switchin_images[i].transform.localScale = new Vector3(7f, 7f, 7f);
+			_switchin_images[i].transform.localScale = new Vector3(Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADEIN_SCALE, Board.SWITCHIN_FADEIN_SCALE);
 		}
 		_switchin_images[0].rectTransform.anchoredPosition = Board.SWITCHIN_FADEIN_POS_0;
 		_switchin_images[1].rectTransform.anchoredPosition = Board.SWITCHIN_FADEIN_POS_1;
