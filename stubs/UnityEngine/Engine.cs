@@ -285,7 +285,6 @@ namespace UnityEngine
 			if (s_Quit) return;
 			s_Quit = true;
 			foreach (MonoBehaviour mb in Behaviours()) Invoke(mb, "OnApplicationQuit");
-			PlayerPrefs.Save();
 		}
 
 		static void RunCoroutines(MonoBehaviour mb, bool endOfFrame)

@@ -1,7 +1,6 @@
-// Stand-in for UnityEngine: Time, Debug, Application, PlayerPrefs, Resources, assets and the editor attributes.
+// Stand-in for UnityEngine: Time, Debug, Application, Resources, assets and the editor attributes.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,45 +49,7 @@ namespace UnityEngine
 		public static void Quit(int exitCode) { Engine.Quit(); }
 	}
 
-	/// <summary>Keeps values in a file beside the program, or where the PLAYERPREFS_PATH setting points.</summary>
 	public static class Cursor { public static bool visible { get; set; } = true; }
-
-	public static class PlayerPrefs
-	{
-		static Dictionary<string, string> s_Values;
-		static string FilePath => Environment.GetEnvironmentVariable("PLAYERPREFS_PATH") ?? Path.Combine(AppContext.BaseDirectory, "playerprefs.txt");
-		static Dictionary<string, string> Values
-		{
-			get
-			{
-				if (s_Values != null) return s_Values;
-				s_Values = new Dictionary<string, string>();
-				if (File.Exists(FilePath))
-					foreach (string l in File.ReadAllLines(FilePath))
-					{
-						int i = l.IndexOf('=');
-						if (i > 0) s_Values[Uri.UnescapeDataString(l.Substring(0, i))] = Uri.UnescapeDataString(l.Substring(i + 1));
-					}
-				return s_Values;
-			}
-		}
-		public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
-		public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", CultureInfo.InvariantCulture); }
-		public static void SetString(string key, string value) { Values[key] = value ?? ""; }
-		public static int GetInt(string key, int def = 0) { return Values.TryGetValue(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int r) ? r : def; }
-		public static float GetFloat(string key, float def = 0f) { return Values.TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float r) ? r : def; }
-		public static string GetString(string key, string def = "") { return Values.TryGetValue(key, out string v) ? v : def; }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
-		public static void Save()
-		{
-			if (s_Values == null) return;
-			File.WriteAllLines(FilePath, s_Values.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
-		}
-		/// <summary>Drops the values held in memory so that the next read comes from the file.</summary>
-		public static void Reload() { s_Values = null; }
-	}
 
 	// ---- assets ----
 	public class TextAsset : Object

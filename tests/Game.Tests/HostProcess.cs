@@ -18,7 +18,6 @@ namespace Game.Tests
 			var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
 			psi.ArgumentList.Add(typeof(Program).Assembly.Location);
 			foreach (string a in args) psi.ArgumentList.Add(a);
-			psi.Environment["PLAYERPREFS_PATH"] = Path.Combine(dataDir, "playerprefs.txt");
 			psi.Environment["APM_ROOT_PATH"] = dataDir;
 			psi.Environment["ABAASGS_STORE"] = Path.Combine(dataDir, "abaasgs_store.json");
 			using (Process p = Process.Start(psi))
