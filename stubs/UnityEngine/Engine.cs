@@ -40,7 +40,6 @@ namespace UnityEngine
 		static int s_ActiveVersion = -1;
 		static GameObject[] s_Active;
 		static MonoBehaviour[] s_Behaviours;
-		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
 		internal static IEnumerable<GameObject> Roots() { return s_Roots.Where(g => !g.m_Destroyed && !g.m_IsAsset).ToArray(); }
 		/// <summary>The objects active in the hierarchy: inactive branches are not walked.</summary>
 		internal static IEnumerable<GameObject> ActiveObjects()
@@ -305,16 +304,6 @@ namespace UnityEngine
 				if (inv.repeat > 0) inv.at += inv.repeat; else mb.m_Invokes.Remove(inv);
 				Invoke(mb, inv.method);
 			}
-		}
-
-		/// <summary>Forgets every object, the clock and the input: a fresh player, as at program start.</summary>
-		public static void Reset()
-		{
-			foreach (GameObject g in s_Roots.ToArray()) DestroyNow(g);
-			s_Roots.Clear(); s_PendingDestroy.Clear();
-			s_Time = s_RealTime = 0; s_Frame = 0; s_TimeScale = 1f; s_Quit = false;
-			s_PendingScene = null; s_PendingOp = null; s_ActiveScene = "";
-			s_Script.Clear(); s_Held.Clear(); s_Down.Clear(); s_Up.Clear();
 		}
 
 		// ---- scenes ----

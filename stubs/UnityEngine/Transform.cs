@@ -98,7 +98,6 @@ namespace UnityEngine
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
-		public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Engine.RootIndex(gameObject); }
 		public void SetSiblingIndex(int index)
 		{
 			if (m_Parent == null) return;
