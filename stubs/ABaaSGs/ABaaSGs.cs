@@ -98,7 +98,6 @@ public static partial class ABaaSGs
 		public byte id;
 		public string api;
 		public string json;
-		public bool flag;
 		public bool done;
 		public LIBAPI_STATUS lib;
 		public ABAASGS_SERVER_STATUS server;
@@ -136,18 +135,18 @@ public static partial class ABaaSGs
 		return LIBAPI_STATUS.STATUS_OK;
 	}
 
-	static LIBAPI_STATUS Start(byte id, string api, string json, bool flag = false)
+	static LIBAPI_STATUS Start(byte id, string api, string json)
 	{
 		if (s_Client == null || s_TitleServer == null) return LIBAPI_STATUS.STATUS_ERR_NOT_CONFIGURED;
 		if (json == null) return LIBAPI_STATUS.STATUS_ERR_PARAMETER;
-		s_Requests.Add(new Request { id = id, api = api, json = json, flag = flag });
+		s_Requests.Add(new Request { id = id, api = api, json = json });
 		Log(1, "ABaaSGs request " + id + " " + api + " " + json);
 		return LIBAPI_STATUS.STATUS_OK;
 	}
 
 	public static LIBAPI_STATUS checkServer(byte requestNo) { return Start(requestNo, "checkServer", ""); }
-	public static LIBAPI_STATUS downloadUserData(byte requestNo, bool start, string json) { return Start(requestNo, "downloadUserData", json, start); }
-	public static LIBAPI_STATUS uploadUserData(byte requestNo, bool endplay, string json) { return Start(requestNo, "uploadUserData", json, endplay); }
+	public static LIBAPI_STATUS downloadUserData(byte requestNo, bool start, string json) { return Start(requestNo, "downloadUserData", json); }
+	public static LIBAPI_STATUS uploadUserData(byte requestNo, bool endplay, string json) { return Start(requestNo, "uploadUserData", json); }
 	public static LIBAPI_STATUS keepPlay(byte requestNo, string json) { return Start(requestNo, "keepPlay", json); }
 	public static LIBAPI_STATUS downloadRankingData(byte requestNo, string json) { return Start(requestNo, "downloadRankingData", json); }
 	public static LIBAPI_STATUS downloadRankingArchive(byte requestNo, string json) { return Start(requestNo, "downloadRankingArchive", json); }
@@ -164,7 +163,7 @@ public static partial class ABaaSGs
 			if (r.done) continue;
 			r.done = true;
 			r.lib = LIBAPI_STATUS.STATUS_OK;
-			r.response = Server.Handle(r.api, r.json, r.flag, out r.server.httpStatus, out r.server.abaasGsStatus);
+			r.response = Server.Handle(r.api, r.json, out r.server.httpStatus, out r.server.abaasGsStatus);
 			Log(1, "ABaaSGs answer " + r.id + " " + r.api + " HTTP " + r.server.httpStatus + " GS " + r.server.abaasGsStatus + " " + r.response);
 		}
 		return LIBAPI_STATUS.STATUS_OK;

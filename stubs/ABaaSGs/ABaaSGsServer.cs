@@ -37,14 +37,14 @@ public static partial class ABaaSGs
 		static string FilePath => Environment.GetEnvironmentVariable("ABAASGS_STORE") ?? Path.Combine(AppContext.BaseDirectory, "abaasgs_store.json");
 
 		/// <summary>Answers one request: HTTP 200 and code SUCCESS with the response JSON, 400 and INVALID_REQUEST for a request it cannot read, 500 when the store cannot be read or written.</summary>
-		public static string Handle(string api, string json, bool flag, out int http, out int code)
+		public static string Handle(string api, string json, out int http, out int code)
 		{
 			http = 200;
 			code = (int)ABAASGS_SERVER_CODE.SUCCESS;
 			string answer;
 			try
 			{
-				answer = Answer(api, json, flag);
+				answer = Answer(api, json);
 			}
 			catch (IOException)
 			{
@@ -77,7 +77,7 @@ public static partial class ABaaSGs
 
 		static void Save(Store store) { File.WriteAllText(FilePath, Write(store)); }
 
-		static string Answer(string api, string json, bool flag)
+		static string Answer(string api, string json)
 		{
 			switch (api)
 			{
@@ -114,8 +114,7 @@ public static partial class ABaaSGs
 					var req = Read<SendRankingAll>(json);
 					if (req?.rankings == null) return null;
 					var store = Load();
-					var answer = new ResponceRankingAll { rankings = req.rankings.Select(q => new ResponceRankingAll_Ranking { records = Records(store, q) }).ToArray() };
-					return Write(answer);
+					return Write(new ResponceRankingAll { rankings = req.rankings.Select(q => new ResponceRankingAll_Ranking { records = Records(store, q) }).ToArray() });
 				}
 				case "convertId":
 				{
