@@ -103,9 +103,7 @@ public class DllManager : IDisposable
 		}
 	}
 
-	readonly string m_Path;
-
-	public DllManager(string path) { m_Path = path; }
+	public DllManager(string path) { }
 
 	public bool IsValid() { return true; }
 

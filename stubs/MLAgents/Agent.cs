@@ -17,7 +17,7 @@ namespace Unity.MLAgents
 		bool m_Initialized;
 		bool m_RequestDecision, m_RequestAction;
 		bool m_NoModelLogged;
-		float m_Reward, m_CumulativeReward;
+		float m_CumulativeReward;
 		BehaviorParameters m_PolicyFactory;
 		readonly float[] m_Actions = new float[1];
 		readonly VectorSensor m_Sensor = new VectorSensor();
@@ -29,7 +29,7 @@ namespace Unity.MLAgents
 		{
 			// The episode ends as Disabled: pending requests and rewards go, and enabling again initializes anew.
 			m_RequestDecision = m_RequestAction = false;
-			m_Reward = m_CumulativeReward = 0f;
+			m_CumulativeReward = 0f;
 			m_Initialized = false;
 		}
 
@@ -66,7 +66,6 @@ namespace Unity.MLAgents
 
 		public void AddReward(float increment)
 		{
-			m_Reward += increment;
 			m_CumulativeReward += increment;
 		}
 
@@ -83,7 +82,6 @@ namespace Unity.MLAgents
 				CollectObservations(m_Sensor);
 				m_ActionMasker.ResetMask();
 				CollectDiscreteActionMasks(m_ActionMasker);
-				m_Reward = 0f;
 				Decide();
 			}
 			if (m_RequestAction)

@@ -14,7 +14,6 @@ namespace Spine
 			if (Items.Length < size) Array.Resize(ref Items, size);
 			Count = size;
 		}
-		internal void Add(T item) { Resize(Count + 1); Items[Count - 1] = item; }
 	}
 
 	/// <summary>A named animation; without the art every animation lasts one second.</summary>
@@ -31,7 +30,6 @@ namespace Spine
 	public class TrackEntry
 	{
 		internal Animation m_Animation;
-		internal int m_TrackIndex;
 		internal bool m_Loop;
 		// Times add up in double so that 60 frames of 1/60 s make a full second.
 		internal double m_Delay, m_TrackTime, m_TrackLast = -1, m_TrackEnd = double.MaxValue;
@@ -76,9 +74,9 @@ namespace Spine
 			return m_Data.FindAnimation(animationName) ?? new Animation(animationName, Animation.DefaultDuration);
 		}
 
-		TrackEntry NewEntry(int trackIndex, Animation animation, bool loop)
+		TrackEntry NewEntry(Animation animation, bool loop)
 		{
-			return new TrackEntry { m_TrackIndex = trackIndex, m_Animation = animation, m_Loop = loop, AnimationEnd = animation.m_Duration };
+			return new TrackEntry { m_Animation = animation, m_Loop = loop, AnimationEnd = animation.m_Duration };
 		}
 
 		TrackEntry Current(int trackIndex)
@@ -109,7 +107,7 @@ namespace Spine
 				m_Tracks.Items[trackIndex] = null;
 				current.OnEnd();
 			}
-			TrackEntry entry = NewEntry(trackIndex, animation, loop);
+			TrackEntry entry = NewEntry(animation, loop);
 			SetCurrent(trackIndex, entry);
 			return entry;
 		}
@@ -126,7 +124,7 @@ namespace Spine
 		TrackEntry AddAnimation(int trackIndex, Animation animation, bool loop, float delay)
 		{
 			TrackEntry last = Current(trackIndex);
-			TrackEntry entry = NewEntry(trackIndex, animation, loop);
+			TrackEntry entry = NewEntry(animation, loop);
 			if (last == null)
 			{
 				entry.m_Delay = Math.Max(0f, delay);

@@ -6,7 +6,6 @@ namespace Spine
 	public class SkeletonData
 	{
 		internal readonly List<Animation> m_Animations = new List<Animation>();
-		internal string m_Name;
 
 		public Animation FindAnimation(string animationName)
 		{
@@ -17,12 +16,9 @@ namespace Spine
 
 	public class Skeleton
 	{
-		internal readonly SkeletonData m_Data;
 		internal string m_Skin;
 		/// <summary>What AnimationState.Apply last posed: "name@time" per track.</summary>
 		internal string m_Pose = "";
-
-		internal Skeleton(SkeletonData data) { m_Data = data; }
 
 		/// <summary>Without the art there are no attachments to swap: the skin is kept by name.</summary>
 		public void SetSkin(string skinName) { m_Skin = skinName; }

@@ -26,7 +26,7 @@ namespace Spine.Unity
 		{
 			if (m_SkeletonData == null)
 			{
-				m_SkeletonData = new SkeletonData { m_Name = name };
+				m_SkeletonData = new SkeletonData();
 				foreach (string n in animationNames)
 					if (m_SkeletonData.FindAnimation(n) == null) m_SkeletonData.m_Animations.Add(new Animation(n, Animation.DefaultDuration));
 			}
@@ -46,7 +46,7 @@ namespace Spine.Unity
 			if (asset == null) return null;
 			if (old != null && old.m_Owner == owner.GetInstanceID() && !overwrite) return old;
 			SkeletonData data = asset.GetSkeletonData(false);
-			return new SkeletonInstance { m_Owner = owner.GetInstanceID(), m_Skeleton = new Skeleton(data), m_State = new AnimationState(data) };
+			return new SkeletonInstance { m_Owner = owner.GetInstanceID(), m_Skeleton = new Skeleton(), m_State = new AnimationState(data) };
 		}
 
 		internal void Update(float deltaTime)

@@ -66,9 +66,9 @@ namespace UnityEngine
 			if (!gameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
-				return new Coroutine(this, routine) { m_Done = true };
+				return new Coroutine(routine) { m_Done = true };
 			}
-			var co = new Coroutine(this, routine);
+			var co = new Coroutine(routine);
 			m_Coroutines.Add(co);
 			co.Step();
 			return co;

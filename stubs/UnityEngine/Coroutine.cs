@@ -9,7 +9,6 @@ namespace UnityEngine
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal readonly MonoBehaviour m_Owner;
 		internal readonly IEnumerator m_Routine;
 		readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal string m_MethodName;
@@ -18,9 +17,8 @@ namespace UnityEngine
 		int m_YieldFrame;
 		double m_ResumeAt, m_ResumeAtReal;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Routine = routine; m_Stack.Push(routine); }
+		internal Coroutine(IEnumerator routine) { m_Routine = routine; m_Stack.Push(routine); }
 		internal void Stop() { m_Done = true; m_Stack.Clear(); }
-		internal bool WaitsForEndOfFrame => m_Wait is WaitForEndOfFrame;
 
 		// Runs the routine until it yields something to wait on, or ends.
 		internal void Step()
