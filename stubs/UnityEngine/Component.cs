@@ -57,8 +57,6 @@ namespace UnityEngine
 		internal List<Coroutine> m_Coroutines = new List<Coroutine>();
 		internal List<Engine.Invocation> m_Invokes = new List<Engine.Invocation>();
 
-		public bool useGUILayout { get; set; }
-		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -88,10 +86,7 @@ namespace UnityEngine
 		public void StopAllCoroutines() { foreach (Coroutine c in m_Coroutines.ToArray()) c.Stop(); m_Coroutines.Clear(); }
 
 		public void Invoke(string methodName, float time) { m_Invokes.Add(new Engine.Invocation { method = methodName, at = Time.time + time, repeat = -1 }); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add(new Engine.Invocation { method = methodName, at = Time.time + time, repeat = repeatRate }); }
 		public void CancelInvoke() { m_Invokes.Clear(); }
 		public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.method == methodName); }
-		public bool IsInvoking(string methodName) { return m_Invokes.Exists(i => i.method == methodName); }
-		public bool IsInvoking() { return m_Invokes.Count > 0; }
 	}
 }

@@ -53,7 +53,6 @@ namespace UnityEngine
 			if (w is WaitForSecondsRealtime) return Engine.s_RealTime >= m_ResumeAtReal - 1e-9;
 			if (w is CustomYieldInstruction cy) return !cy.keepWaiting;
 			if (w is Coroutine c) return c.m_Done;
-			if (w is AsyncOperation op) return op.isDone;
 			return true;
 		}
 	}
@@ -90,16 +89,5 @@ namespace UnityEngine
 		readonly Func<bool> m_Predicate;
 		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
 		public override bool keepWaiting => m_Predicate();
-	}
-
-	public class AsyncOperation : YieldInstruction
-	{
-		internal bool m_Done;
-		public bool isDone => m_Done;
-		public float progress => m_Done ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
-		internal void Complete() { m_Done = true; completed?.Invoke(this); }
 	}
 }

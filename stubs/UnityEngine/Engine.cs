@@ -21,7 +21,6 @@ namespace UnityEngine
 		internal static float s_TimeScale = 1f;
 		internal static bool s_Quit;
 		internal static string s_PendingScene;
-		internal static AsyncOperation s_PendingOp;
 		internal static string s_ActiveScene = "";
 		static bool s_Initialized;
 
@@ -307,16 +306,15 @@ namespace UnityEngine
 		}
 
 		// ---- scenes ----
-		internal static AsyncOperation RequestScene(string name)
+		internal static void RequestScene(string name)
 		{
 			s_PendingScene = name;
-			return s_PendingOp = new AsyncOperation();
 		}
 
 		static void LoadPendingScene()
 		{
-			string name = s_PendingScene; AsyncOperation op = s_PendingOp;
-			s_PendingScene = null; s_PendingOp = null;
+			string name = s_PendingScene;
+			s_PendingScene = null;
 			foreach (GameObject g in Roots()) if (!g.m_Keep) DestroyNow(g);
 			FlushDestroys(true);
 			s_ActiveScene = name;
@@ -327,7 +325,6 @@ namespace UnityEngine
 			if (type != null) go.AddComponent(type);
 			SceneBuilding?.Invoke(name, go);
 			go.SetActive(true);
-			op?.Complete();
 			SceneManagement.SceneManager.OnLoaded(name);
 		}
 

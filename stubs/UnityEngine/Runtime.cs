@@ -12,12 +12,8 @@ namespace UnityEngine
 	{
 		public static float deltaTime => Engine.FrameTime * Engine.s_TimeScale;
 		public static float unscaledDeltaTime => Engine.FrameTime;
-		public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
 		public static float time => (float)Engine.s_Time;
-		public static float unscaledTime => (float)Engine.s_RealTime;
-		public static float realtimeSinceStartup => (float)Engine.s_RealTime;
 		public static int frameCount => Engine.s_Frame;
-		public static float timeScale { get { return Engine.s_TimeScale; } set { Engine.s_TimeScale = value; } }
 	}
 
 	public static class Debug
@@ -33,18 +29,11 @@ namespace UnityEngine
 		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
 	}
 
-	public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
 
 	public static class Application
 	{
 		public static string version => "1.0";
 		public static bool isEditor => false;
-		public static bool isPlaying => true;
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static string dataPath => AppContext.BaseDirectory;
-		public static string persistentDataPath => AppContext.BaseDirectory;
-		public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-		public static int targetFrameRate { get; set; } = 60;
 		public static void Quit() { Engine.Quit(); }
 		public static void Quit(int exitCode) { Engine.Quit(); }
 	}
@@ -66,14 +55,11 @@ namespace UnityEngine
 	public class Sprite : Object
 	{
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-		public Texture2D texture { get; set; }
-		public static Sprite Create(Texture2D tex, Rect rect, Vector2 pivot) { return new Sprite { texture = tex, rect = rect }; }
 	}
 	/// <summary>A silent placeholder for sound: only its name and length.</summary>
 	public class AudioClip : Object { public float length { get; set; } = 1f; }
 	public class Font : Object { }
 	public class Material : Object { }
-	public class Shader : Object { }
 	public class ScriptableObject : Object
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
@@ -151,13 +137,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	public class PropertyAttribute : Attribute { }
 	public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-	public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
-	public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-	public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
-	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-	public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-	public sealed class DisallowMultipleComponent : Attribute { }
 }
 
 namespace UnityEngine.SceneManagement
@@ -170,9 +150,6 @@ namespace UnityEngine.SceneManagement
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static void LoadScene(string name) { Engine.RequestScene(name); }
 		public static void LoadScene(string name, LoadSceneMode mode) { Engine.RequestScene(name); }
-		public static AsyncOperation LoadSceneAsync(string name) { return Engine.RequestScene(name); }
-		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode) { return Engine.RequestScene(name); }
-		public static Scene GetActiveScene() { return new Scene { name = Engine.s_ActiveScene }; }
 		internal static void OnLoaded(string name) { sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single); }
 	}
 }

@@ -25,8 +25,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<Action> m_Calls = new List<Action>();
 		public void AddListener(Action call) { m_Calls.Add(call); }
-		public void RemoveListener(Action call) { m_Calls.Remove(call); }
-		public void RemoveAllListeners() { m_Calls.Clear(); }
 		public void Invoke() { foreach (Action a in m_Calls.ToArray()) a(); }
 	}
 }
