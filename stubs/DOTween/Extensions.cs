@@ -126,14 +126,8 @@ namespace DG.Tweening
 			return t;
 		}
 		public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { if (t != null && !t.m_Started) t.m_Relative = isRelative; return t; }
-		public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null && !t.m_Started) t.m_Delay = delay; return t; }
-		public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { if (t != null) t.m_Unscaled = isIndependentUpdate; return t; }
-		public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { if (t != null) t.m_AutoKill = autoKillOnCompletion; return t; }
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStart = action; return t; }
-		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onUpdate = action; return t; }
-		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStepComplete = action; return t; }
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
-		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onKill = action; return t; }
 	}
 
 	public static class TweenExtensions

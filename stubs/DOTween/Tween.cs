@@ -33,7 +33,6 @@ namespace DG.Tweening
 		internal Sequence m_Owner;
 		internal TweenCallback onStart, onUpdate, onStepComplete, onComplete, onKill;
 
-		public object target => m_Target;
 		internal float FullDuration => m_Delay + m_Duration * (m_Loops < 0 ? 1 : m_Loops);
 		internal bool TargetGone => m_Target is UnityEngine.Object o && o == null;
 
@@ -152,18 +151,11 @@ namespace DG.Tweening
 		public Sequence Insert(float atPosition, Tween t) { return Add(atPosition, t, null); }
 		public Sequence AppendInterval(float interval) { m_Duration += interval; return this; }
 		public Sequence AppendCallback(TweenCallback callback) { return Add(m_Duration, null, callback); }
-		public Sequence InsertCallback(float atPosition, TweenCallback callback) { return Add(atPosition, null, callback); }
 		public Sequence PrependInterval(float interval)
 		{
 			foreach (Item it in m_Items) it.at += interval;
 			m_Duration += interval; m_LastStart += interval;
 			return this;
-		}
-		public Sequence Prepend(Tween t)
-		{
-			if (t == null || !t.m_Active || t.m_Owner != null) return this;
-			PrependInterval(t.FullDuration);
-			return Add(0f, t, null);
 		}
 
 		internal override void Startup()
