@@ -51,9 +51,9 @@ namespace UnityEngine
 			}
 			return s_Active;
 		}
-		/// <summary>Takes a built object out of the scene as an asset (a prefab): it never wakes or updates.</summary>
 		/// <summary>Set while a prefab is built: its objects are assets and do not wake.</summary>
 		internal static bool s_BuildingAsset;
+		/// <summary>Takes a built object out of the scene as an asset (a prefab): it never wakes or updates.</summary>
 		public static GameObject MakeAsset(GameObject go) { s_TreeVersion++; go.m_IsAsset = true; return go; }
 
 		// ---- messages ----
