@@ -101,10 +101,10 @@ public class LoadingText : DefaultUIBase
 	{
 		_loading_text_img.enabled = disp;
 		_load_side_anime_img.enabled = disp;
-		int num = (disp ? 7 : 0);
+		int scale = (disp ? Board.SWITCHIN_FADEIN_SCALE : 0);
 		for (int i = 0; i < _switchin_images.Length; i++)
 		{
-			_switchin_images[i].rectTransform.localScale = new Vector3(num, num, num);
+			_switchin_images[i].rectTransform.localScale = new Vector3(scale, scale, scale);
 		}
 	}
 

@@ -171,19 +171,19 @@ public class MenuButton : MonoBehaviour
 		}
 		// A relative move of -3 played twice with Yoyo: down 3 units over 0.05 s and back up over
 		// 0.05 s.
-		float num = -3f;
+		float move_y = -3f;
 		float duration = 0.05f;
 		if (text_shadow_img != null)
 		{
-			text_shadow_img.transform.DOLocalMoveY(num, duration).SetRelative().SetLoops(2, LoopType.Yoyo);
+			text_shadow_img.transform.DOLocalMoveY(move_y, duration).SetRelative().SetLoops(2, LoopType.Yoyo);
 		}
 		if (text_img != null)
 		{
-			text_img.transform.DOLocalMoveY(num, duration).SetRelative().SetLoops(2, LoopType.Yoyo);
+			text_img.transform.DOLocalMoveY(move_y, duration).SetRelative().SetLoops(2, LoopType.Yoyo);
 		}
 		if (text_text != null)
 		{
-			text_text.transform.DOLocalMoveY(num, duration).SetRelative().SetLoops(2, LoopType.Yoyo);
+			text_text.transform.DOLocalMoveY(move_y, duration).SetRelative().SetLoops(2, LoopType.Yoyo);
 		}
 	}
 
