@@ -9,7 +9,7 @@ namespace DG.Tweening
 	/// <summary>Lives on the hidden "[DOTween]" object; its Update advances every playing tween.</summary>
 	public class DOTweenComponent : MonoBehaviour
 	{
-		public void Update() { DOTween.Tick(Time.deltaTime, Time.unscaledDeltaTime); }
+		public void Update() { DOTween.Tick(Time.deltaTime); }
 	}
 
 	public static class DOTween
@@ -31,14 +31,14 @@ namespace DG.Tweening
 			return t;
 		}
 
-		internal static void Tick(float dt, float unscaledDt)
+		internal static void Tick(float dt)
 		{
 			foreach (Tween t in s_Tweens.ToArray())
 			{
 				if (!t.m_Active || t.m_Owner != null) continue;
 				if (t.TargetGone) { t.DoKill(); continue; }
-				if (!t.m_Playing || (t.m_Completed && !t.m_AutoKill)) continue;
-				if (t.Goto(t.m_Elapsed + (t.m_Unscaled ? unscaledDt : dt)) && t.m_AutoKill) t.DoKill();
+				if (!t.m_Playing) continue;
+				if (t.Goto(t.m_Elapsed + dt)) t.DoKill();
 			}
 			s_Tweens.RemoveAll(t => !t.m_Active || t.m_Owner != null);
 		}

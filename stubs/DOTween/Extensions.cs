@@ -137,12 +137,12 @@ namespace DG.Tweening
 		public static T Play<T>(this T t) where T : Tween { if (t != null && t.m_Active) t.m_Playing = true; return t; }
 		public static T Pause<T>(this T t) where T : Tween { if (t != null && t.m_Active) t.m_Playing = false; return t; }
 
-		/// <summary>Jumps to the end (firing OnComplete) and kills it if auto-kill is on; infinite loops are left alone.</summary>
+		/// <summary>Jumps to the end (firing OnComplete) and kills it; infinite loops are left alone.</summary>
 		public static void Complete(this Tween t)
 		{
 			if (t == null || !t.m_Active || t.m_Owner != null || t.m_Loops < 0) return;
 			if (!t.m_Completed) t.Goto(t.FullDuration);
-			if (t.m_AutoKill) t.DoKill();
+			t.DoKill();
 		}
 
 		/// <summary>Stops it for good; with complete it first jumps to the end and fires OnComplete.</summary>

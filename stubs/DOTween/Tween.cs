@@ -24,28 +24,26 @@ namespace DG.Tweening
 	public abstract class Tween
 	{
 		internal object m_Target;
-		internal float m_Duration, m_Delay, m_Elapsed;
+		internal float m_Duration, m_Elapsed;
 		internal int m_Loops = 1, m_CompletedLoops;
 		internal LoopType m_LoopType = LoopType.Restart;
 		internal Ease m_Ease = Ease.OutQuad;
-		internal bool m_Relative, m_Unscaled, m_AutoKill = true;
+		internal bool m_Relative;
 		internal bool m_Active = true, m_Playing = true, m_Started, m_Completed;
 		internal Sequence m_Owner;
-		internal TweenCallback onStart, onUpdate, onStepComplete, onComplete, onKill;
+		internal TweenCallback onStart, onComplete;
 
-		internal float FullDuration => m_Delay + m_Duration * (m_Loops < 0 ? 1 : m_Loops);
+		internal float FullDuration => m_Duration * (m_Loops < 0 ? 1 : m_Loops);
 		internal bool TargetGone => m_Target is UnityEngine.Object o && o == null;
 
 		internal abstract void Startup();
 		internal abstract void Render(float pos);
 		internal virtual void Rewind() { m_Completed = false; m_CompletedLoops = 0; if (m_Started) Render(0f); }
 
-		/// <summary>Moves the tween to the given time since it was started (delay included); true once every loop has run.</summary>
-		internal bool Goto(float e)
+		/// <summary>Moves the tween to the given time since it was started; true once every loop has run.</summary>
+		internal bool Goto(float t)
 		{
-			m_Elapsed = e;
-			float t = e - m_Delay;
-			if (t < 0f) return false;
+			m_Elapsed = t;
 			if (!m_Started) { m_Started = true; Startup(); onStart?.Invoke(); }
 			bool done = m_Duration <= 0f || (m_Loops >= 0 && t >= m_Duration * m_Loops);
 			int loop; float local;
@@ -55,11 +53,9 @@ namespace DG.Tweening
 			{
 				m_CompletedLoops++;
 				if (m_LoopType == LoopType.Restart) LoopRestart();
-				onStepComplete?.Invoke();
 			}
 			Render(m_LoopType == LoopType.Yoyo && loop % 2 == 1 ? m_Duration - local : local);
-			onUpdate?.Invoke();
-			if (done && !m_Completed) { m_Completed = true; onStepComplete?.Invoke(); onComplete?.Invoke(); }
+			if (done && !m_Completed) { m_Completed = true; onComplete?.Invoke(); }
 			return done;
 		}
 		internal virtual void LoopRestart() { }
@@ -68,7 +64,6 @@ namespace DG.Tweening
 		{
 			if (!m_Active) return;
 			m_Active = false;
-			onKill?.Invoke();
 		}
 
 		internal static float Evaluate(Ease ease, float t)

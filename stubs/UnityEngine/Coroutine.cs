@@ -15,7 +15,7 @@ namespace UnityEngine
 		internal bool m_Done;
 		object m_Wait;
 		int m_YieldFrame;
-		double m_ResumeAt, m_ResumeAtReal;
+		double m_ResumeAt;
 
 		internal Coroutine(IEnumerator routine) { m_Routine = routine; m_Stack.Push(routine); }
 		internal void Stop() { m_Done = true; m_Stack.Clear(); }
@@ -37,7 +37,6 @@ namespace UnityEngine
 				m_Wait = y;
 				m_YieldFrame = Time.frameCount;
 				if (y is WaitForSeconds ws) m_ResumeAt = Engine.s_Time + ws.m_Seconds;
-				if (y is WaitForSecondsRealtime wr) m_ResumeAtReal = Engine.s_RealTime + wr.m_Seconds;
 				return;
 			}
 		}
@@ -50,7 +49,6 @@ namespace UnityEngine
 			if (Time.frameCount <= m_YieldFrame) return false;
 			if (w == null || w is WaitForFixedUpdate) return true;
 			if (w is WaitForSeconds) return Engine.s_Time >= m_ResumeAt - 1e-9;
-			if (w is WaitForSecondsRealtime) return Engine.s_RealTime >= m_ResumeAtReal - 1e-9;
 			if (w is CustomYieldInstruction cy) return !cy.keepWaiting;
 			if (w is Coroutine c) return c.m_Done;
 			return true;
@@ -61,12 +59,6 @@ namespace UnityEngine
 	{
 		internal readonly float m_Seconds;
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		internal readonly float m_Seconds;
-		public WaitForSecondsRealtime(float time) { m_Seconds = time; }
-		public override bool keepWaiting => false;
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }

@@ -16,9 +16,8 @@ namespace UnityEngine
 		static readonly List<GameObject> s_Roots = new List<GameObject>();
 		static readonly List<(Object obj, double at)> s_PendingDestroy = new List<(Object, double)>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
-		internal static double s_Time, s_RealTime;
+		internal static double s_Time;
 		internal static int s_Frame;
-		internal static float s_TimeScale = 1f;
 		internal static bool s_Quit;
 		internal static string s_PendingScene;
 		internal static string s_ActiveScene = "";
@@ -246,8 +245,7 @@ namespace UnityEngine
 		{
 			Init();
 			s_Frame++;
-			s_Time += FrameTime * s_TimeScale;
-			s_RealTime += FrameTime;
+			s_Time += FrameTime;
 			RunInput();
 			foreach (MonoBehaviour mb in Behaviours()) if (mb.m_Started && mb.isActiveAndEnabled) Invoke(mb, "FixedUpdate");
 			foreach (MonoBehaviour mb in Behaviours())

@@ -10,8 +10,7 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float deltaTime => Engine.FrameTime * Engine.s_TimeScale;
-		public static float unscaledDeltaTime => Engine.FrameTime;
+		public static float deltaTime => Engine.FrameTime;
 		public static float time => (float)Engine.s_Time;
 		public static int frameCount => Engine.s_Frame;
 	}
