@@ -268,7 +268,8 @@ namespace DramaCommandSpine {
         /// <summary>
         /// The one-shot branch needs a non-looping animation and a follow-up name. Its callback
         /// switches to the follow-up and then finishes the command. With skip_finish set, the
-        /// command finishes at once, and the follow-up still starts when the one-shot ends.
+        /// command finishes at once, and the follow-up still starts when the one-shot ends. A
+        /// character not shown is passed over, as the other Spine commands do.
         /// </summary>
         public override void Init( Action<int> complete_action) {
             base.Init(complete_action);
@@ -291,6 +292,8 @@ namespace DramaCommandSpine {
                     this.action_finish = true;
                 }
 
+            } else {
+                this.action_finish = true;
             }
         }
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace Game.Tests
@@ -22,6 +24,28 @@ namespace Game.Tests
 			Assert.Contains("player [", dumps[2]);
 			Assert.Contains("opponent [", dumps[2]);
 			Assert.Contains("[scene] Puzzle", dumps[2]);
+			Assert.DoesNotContain("[exception]", output);
+		}
+
+		/// <summary>
+		/// An animation asked of a character the script has not shown yet is passed over, as the
+		/// other character commands are, and the drama goes on to its messages.
+		/// </summary>
+		[Fact]
+		public void AnAnimationForACharacterNotShownYetDoesNotStallTheDrama()
+		{
+			string build = Path.Combine(Path.GetTempPath(), "game-build-" + Path.GetRandomFileName());
+			foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories))
+			{
+				string copy = Path.Combine(build, Path.GetRelativePath(AppContext.BaseDirectory, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			string script = Path.Combine(build, "Resources", "asb", "drama_01_1", "drama_01_1.txt");
+			File.WriteAllText(script, File.ReadAllText(script).Replace("INIT\n", "INIT\nSPINE_ANIME,opponent,adv_happy,0,adv_wait,1,0\n"));
+			string output = HostProcess.RunBuild(Path.Combine(build, Path.GetFileName(typeof(Program).Assembly.Location)),
+				Path.Combine(build, "data"), ToDrama + "1320 dump\n", "--frames", "1330");
+			Assert.Contains("NameImage [image adv_name_1]", output.Substring(output.IndexOf("[dump]")));
 			Assert.DoesNotContain("[exception]", output);
 		}
 
