@@ -45,6 +45,7 @@ namespace Game.Tests
 			File.WriteAllText(script, File.ReadAllText(script).Replace("INIT\n", "INIT\nSPINE_ANIME,opponent,adv_happy,0,adv_wait,1,0\n"));
 			string output = HostProcess.RunBuild(Path.Combine(build, Path.GetFileName(typeof(Program).Assembly.Location)),
 				Path.Combine(build, "data"), ToDrama + "1320 dump\n", "--frames", "1330");
+			Directory.Delete(build, true);
 			Assert.Contains("NameImage [image adv_name_1]", output.Substring(output.IndexOf("[dump]")));
 			Assert.DoesNotContain("[exception]", output);
 		}
